@@ -1,0 +1,13 @@
+namespace MelbeBex.Common.External.VehicleSelection
+{
+    public enum VehicleSelectionProtocolType
+    {
+        Par_Prot = 0,
+        Blink_Prot = 1,
+        OBD1_Prot = 2,
+        OBD2_Prot = 3,
+        EcuParallel = 4,
+        ECU_Blink = 5,
+        EcuObd = 6,
+    }
+}
