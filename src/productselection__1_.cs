@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Win32;
 using System.Data.SqlServerCe;
 using System.Data;
-using ACSecurity;
 using System.Data.Sql;
 using System.Security.Cryptography;
 namespace MelbeBex.Common.External.VehicleSelection

@@ -21,13 +21,13 @@ namespace MelbeBex.Common.External.VehicleSelection
             if (fullPath.Length > 1)
             {
                 VehicleSelectionProvider tvsp = VehicleSelectionProvider.GetInstance();
-                this.VehicleBrand = tvsp.GetBrandFromID(fullPath.Substring(0, 3));
-                if (fullPath.Length >= 4) { this.VehicleModel = tvsp.GetModelFromID(fullPath.Substring(0, 5)); }
-                if (fullPath.Length >= 6) { this.VehicleYear = tvsp.GetYearFromID(fullPath.Substring(0, 7)); }
-                if (fullPath.Length >= 8) { this.VehicleSystemType = tvsp.GetSystemTypeFromID(fullPath.Substring(0, 9)); }
-                if (fullPath.Length >= 10) { this.VehicleEngine = tvsp.GetEngineFromID(fullPath.Substring(0, 11)); }
-                if (fullPath.Length >= 12) { this.VehicleSystem = tvsp.GetSystemFromID(fullPath.Substring(0, 13)); }
-                if (fullPath.Length >= 14) { this.VehicleGearbox = tvsp.GetGearboxFromID(fullPath.Substring(0, 15)); }
+                this.VehicleBrand = tvsp.GetBrandFromID(fullPath.Substring(0, 2));
+                if (fullPath.Length >= 4) { this.VehicleModel = tvsp.GetModelFromID(fullPath.Substring(0, 4)); }
+                if (fullPath.Length >= 6) { this.VehicleYear = tvsp.GetYearFromID(fullPath.Substring(0, 6)); }
+                if (fullPath.Length >= 8) { this.VehicleSystemType = tvsp.GetSystemTypeFromID(fullPath.Substring(0, 8)); }
+                if (fullPath.Length >= 10) { this.VehicleEngine = tvsp.GetEngineFromID(fullPath.Substring(0, 10)); }
+                if (fullPath.Length >= 12) { this.VehicleSystem = tvsp.GetSystemFromID(fullPath.Substring(0, 12)); }
+                if (fullPath.Length >= 14) { this.VehicleGearbox = tvsp.GetGearboxFromID(fullPath.Substring(0, 14)); }
                 this.VehicleEquipment = tvsp.GetEquipmentFromID(fullPath);
             }
         }

@@ -6,8 +6,8 @@ namespace MelbeBex.Common.External.VehicleSelection
         Blink_Prot = 1,
         OBD1_Prot = 2,
         OBD2_Prot = 3,
-        EcuParallel = 4,
+        ECU_Par = 4,
         ECU_Blink = 5,
-        EcuObd = 6,
+        ECU_OBD = 6,
     }
 }

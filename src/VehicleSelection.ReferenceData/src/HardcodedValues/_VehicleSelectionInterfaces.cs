@@ -3,6 +3,10 @@ using MelbeBex.Common.External.VehicleSelection.Interfaces;
 
 namespace MelbeBex.Common.External.VehicleSelection.GLocate
 {
+    public interface IGLocateDataProvider
+    {
+    }
+
     public interface IBrandsProvider
     {
         IList<IVehicleBrand> GetBrands();
