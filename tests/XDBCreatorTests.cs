@@ -6,7 +6,7 @@ using System.Linq;
 using MelbeBex.Common.External.VehicleSelection;
 using Xunit;
 
-namespace MelbeBex.Common.External.Tests
+namespace MelbeBex.Tests
 {
     public class XDBCreatorTests
     {

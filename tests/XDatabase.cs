@@ -8,7 +8,7 @@ using Xunit;
 // The provider is one per process.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-namespace MelbeBex.Common.External.Tests
+namespace MelbeBex.Tests
 {
     /// <summary>
     /// Builds X databases with XDBCreator: each equipment with all its parents, named after their ids
