@@ -82,11 +82,6 @@ namespace SqliteHandOff
         /// </summary>
         public override void Open()
         {
-            if (this.Sqlite != null)
-            {
-                return;
-            }
-
             this.Sqlite = OpenSqlite(this.DataSourcePath, this.Password, SqliteOpenMode.ReadWrite);
         }
 
