@@ -20,7 +20,7 @@ namespace SqlCEUtils
         /// </summary>
         public static bool CreateSqlCEDatabase<T>(string path, string password) where T : SqlCeEngine
         {
-            using (T engine = CreateEngine<T>(path, password))
+            using (T engine = Create<T>(path, password))
             {
                 engine.CreateDatabase();
             }
@@ -32,7 +32,7 @@ namespace SqlCEUtils
         /// </summary>
         public static T GetCEConnection<T>(string path, string password) where T : DbConnection
         {
-            return (T)Activator.CreateInstance(typeof(T), GetConnectionString(path, password));
+            return Create<T>(path, password);
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace SqlCEUtils
         /// </summary>
         public static void CompactCEDatabase<T>(string path, string password) where T : SqlCeEngine
         {
-            using (T engine = CreateEngine<T>(path, password))
+            using (T engine = Create<T>(path, password))
             {
                 engine.Compact(null);
             }
@@ -51,13 +51,13 @@ namespace SqlCEUtils
         /// </summary>
         public static void SetNewPasswordOnXDatabase<T>(string path, string password) where T : SqlCeEngine
         {
-            using (T engine = CreateEngine<T>(path, DefaultXPassword))
+            using (T engine = Create<T>(path, DefaultXPassword))
             {
                 engine.Compact(GetConnectionString(path, password));
             }
         }
 
-        private static T CreateEngine<T>(string path, string password) where T : SqlCeEngine
+        private static T Create<T>(string path, string password)
         {
             return (T)Activator.CreateInstance(typeof(T), GetConnectionString(path, password));
         }

@@ -15,6 +15,8 @@ namespace SqliteHandOff
     public abstract class HandOffConnection : DbConnection
     {
         private string connectionString;
+        private string dataSource;
+        private string password;
 
         /// <summary>
         /// Creates a connection from a "Data Source=…;Password=…" string; other keys are ignored.
@@ -26,8 +28,6 @@ namespace SqliteHandOff
 
         internal SqliteConnection Sqlite { get; private set; }
 
-        internal string Password { get; private set; }
-
         /// <summary>
         /// The connection string as given.
         /// </summary>
@@ -37,13 +37,9 @@ namespace SqliteHandOff
             set
             {
                 this.connectionString = value;
-                string password;
-                this.DataSourcePath = ReadConnectionString(value, out password);
-                this.Password = password;
+                this.dataSource = ReadConnectionString(value, out this.password);
             }
         }
-
-        private string DataSourcePath { get; set; }
 
         /// <summary>
         /// Always empty: a file holds one database.
@@ -58,7 +54,7 @@ namespace SqliteHandOff
         /// </summary>
         public override string DataSource
         {
-            get { return this.DataSourcePath; }
+            get { return this.dataSource; }
         }
 
         /// <summary>
@@ -82,7 +78,7 @@ namespace SqliteHandOff
         /// </summary>
         public override void Open()
         {
-            this.Sqlite = OpenSqlite(this.DataSourcePath, this.Password, SqliteOpenMode.ReadWrite);
+            this.Sqlite = OpenSqlite(this.dataSource, this.password, SqliteOpenMode.ReadWrite);
         }
 
         /// <summary>
