@@ -12,6 +12,11 @@ namespace MelbeBex.Common.External.VehicleSelection
 	public partial class VehicleSelectionProvider : IDisposable
 	{
 		/// <summary>
+		/// The data source (server) of the central VehicleSelection databases.
+		/// </summary>
+		public static string CentralDBDataSource { get; set; } = "dbserver.example\\sqlinstance";
+
+		/// <summary>
 		/// Throws exception if dbconnection is not set. Method to be called before any kind of operation
 		/// is being performed.
 		/// </summary>
@@ -92,7 +97,7 @@ namespace MelbeBex.Common.External.VehicleSelection
 			string[] parts = version.Split('.');
 			version = "_" + parts[1] + parts[2];
 			List<int> result = new List<int>();
-			using (SqlConnection connection = new SqlConnection("Data Source=dbserver.example\\sqlinstance;Initial Catalog=VehicleSelection" + version + ";User ID=sa;Password=<password>"))
+			using (SqlConnection connection = new SqlConnection("Data Source=" + CentralDBDataSource + ";Initial Catalog=VehicleSelection" + version + ";User ID=sa;Password=<password>"))
 			{
 				connection.Open();
 
