@@ -49,8 +49,7 @@ namespace MelbeBex.Common.External.Text
         /// </summary>
         public string GetText(int id)
         {
-            string text;
-            return this.texts.TryGetValue(id, out text) ? text : string.Empty;
+            return this.GetText(id, string.Empty);
         }
 
         /// <summary>

@@ -82,11 +82,11 @@ namespace SqlServer
                                     break;
                                 case 0x01:
                                     int start = BitConverter.ToInt32(message, 0);
-                                    Execute(connection, Encoding.Unicode.GetString(message, start, message.Length - start), new List<KeyValuePair<string, object>>(), writer, TokenDone);
+                                    Execute(connection, Encoding.Unicode.GetString(message, start, message.Length - start), new List<KeyValuePair<string, object>>(), writer, doneToken);
                                     break;
                                 case 0x03:
                                     List<KeyValuePair<string, object>> parameters = ReadRpcParameters(message);
-                                    Execute(connection, (string)parameters[0].Value, parameters.Skip(2), writer, TokenDoneInProc);
+                                    Execute(connection, (string)parameters[0].Value, parameters.Skip(2), writer, doneToken);
                                     break;
                                 default:
                                     throw new NotSupportedException("TDS message type " + type + " is not supported.");
@@ -248,10 +248,11 @@ namespace SqlServer
         #region Results
 
         /// <summary>
-        /// Runs the SQL on SQLite and writes each result set, then the final DONE with the rows changed.
+        /// Runs the SQL on SQLite and writes each result set, then the final DONE (or DONEPROC) with the rows changed.
         /// </summary>
-        private static void Execute(SqliteConnection connection, string sql, IEnumerable<KeyValuePair<string, object>> parameters, BinaryWriter writer, byte tableDoneToken)
+        private static void Execute(SqliteConnection connection, string sql, IEnumerable<KeyValuePair<string, object>> parameters, BinaryWriter writer, byte doneToken)
         {
+            byte tableDoneToken = doneToken == TokenDoneProc ? TokenDoneInProc : TokenDone;
             using (SqliteCommand command = connection.CreateCommand())
             {
                 command.CommandText = sql;
@@ -269,7 +270,6 @@ namespace SqlServer
                         }
                     }
                     while (reader.NextResult());
-                    byte doneToken = tableDoneToken == TokenDoneInProc ? TokenDoneProc : TokenDone;
                     WriteDone(writer, doneToken, reader.RecordsAffected < 0 ? (ushort)0 : DoneCount, Math.Max(reader.RecordsAffected, 0));
                 }
             }
