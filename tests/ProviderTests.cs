@@ -55,7 +55,8 @@ namespace MelbeBex.Tests
             Assert.Equal("Equipment 1701120101010101", provider.GetEquipmentFromID("1701120101010101").EquipmentName);
             Assert.Equal("1701120101010101", VehicleEquipment.FromID("1701120101010101").ID);
             Assert.Equal("17011201010101", VehicleGearbox.FromID("17011201010101").ID);
-            Assert.Equal("11", VehicleBrand.FromID("11").ID);
+            Assert.Equal("17", VehicleBrand.FromID("1701120101010101").ID);
+            Assert.Equal("Gearbox 17011201010101", provider.GetGearboxFromID("1701120101010101").GearboxName);
             Assert.Null(provider.GetBrandFromID("99"));
             Assert.Null(provider.GetEquipmentFromID(null));
 

@@ -47,13 +47,13 @@ namespace SqlCEUtils
         }
 
         /// <summary>
-        /// Changes the password of an X database from the default one to the given one.
+        /// Changes the password of an X database from the default one to the given one, in place.
         /// </summary>
         public static void SetNewPasswordOnXDatabase<T>(string path, string password) where T : SqlCeEngine
         {
             using (T engine = Create<T>(path, DefaultXPassword))
             {
-                engine.Compact(GetConnectionString(path, password));
+                engine.Compact(GetConnectionString(string.Empty, password));
             }
         }
 

@@ -12,7 +12,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             return VehicleSelectionProvider.Instance.GetBrandFromID(ID);
         }
 
-        public static int MaxIDLength { get { return 3; } }
+        public static int MaxIDLength { get { return 2; } }
 
         public VehicleBrand(string _MaerkeNr, string _Maerke)
         {

@@ -10,7 +10,7 @@ namespace MelbeBex.Common.External.VehicleSelection
         {
             return VehicleSelectionProvider.Instance.GetModelFromID(ID);
         }
-        public static int MaxIDLength { get { return 5; } }
+        public static int MaxIDLength { get { return 4; } }
 
         public VehicleModel(string _MaerkeNr, string _ModellNr, string _Modell, int _Modell_Sort)
         {

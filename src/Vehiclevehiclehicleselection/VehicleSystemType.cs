@@ -10,7 +10,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             return VehicleSelectionProvider.Instance.GetSystemTypeFromID(ID);
         }
 
-        public static int MaxIDLength { get { return 9; } }
+        public static int MaxIDLength { get { return 8; } }
 
         /// <summary>
         /// For now only used when importing VAG data, which means that text is "alwys" null.

@@ -10,7 +10,7 @@ namespace MelbeBex.Common.External.VehicleSelection
         {
             return VehicleSelectionProvider.Instance.GetYearFromID(ID);
         }
-        public static int MaxIDLength { get { return 7; } }
+        public static int MaxIDLength { get { return 6; } }
 
         /// <summary>
         /// For now only used when importing VAG data, which means that year is "alwys" null.

@@ -19,7 +19,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             return VehicleSelectionProvider.Instance.GetEngineFromID(ID);
         }
 
-        public static int MaxIDLength { get { return 11; } }
+        public static int MaxIDLength { get { return 10; } }
 
         public string SysTypNr { get; private set; }
         public string EngineNumber { get; private set; }

@@ -20,7 +20,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             return VehicleSelectionProvider.Instance.GetEquipmentFromID(ID);
         }
 
-        public static int MaxIDLength { get { return 17; } }
+        public static int MaxIDLength { get { return 16; } }
 
         [System.ComponentModel.Category("From DB")]
         public string GroupNumber { get; protected set; }

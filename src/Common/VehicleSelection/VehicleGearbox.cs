@@ -19,7 +19,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             return VehicleSelectionProvider.Instance.GetGearboxFromID(ID);
         }
 
-        public static int MaxIDLength { get { return 15; } }
+        public static int MaxIDLength { get { return 14; } }
 
         public string SubsystemNumber { get; private set; }
         public string GearboxNumber { get; private set; }

@@ -20,7 +20,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             return VehicleSelectionProvider.Instance.GetSystemFromID(ID);
         }
 
-        public static int MaxIDLength { get { return 13; } }
+        public static int MaxIDLength { get { return 12; } }
 
         public string SystemNumber {get; private set;}
         public string SubsystemNumber {get; private set;}
