@@ -4,6 +4,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
+using System.Threading.Tasks;
 using MelbeBex.Common.External.VehicleSelection;
 using Xunit;
 
@@ -84,6 +85,13 @@ namespace MelbeBex.Tests
                 Assert.True(reader.Read());
                 Assert.Equal(2, reader.GetInt32(0));
             }
+
+            // Lists and locked look-ups share the provider's one command: from two threads at once, each still gets its own answer.
+            Parallel.For(0, 4000, i =>
+            {
+                if (i % 2 == 0) Assert.Equal(3, provider.GetAllModels().Count);
+                else Assert.Equal("System 170112010101", provider.GetSystemFromID("170112010101").SubsystemName);
+            });
         }
 
         [Fact]

@@ -81,6 +81,8 @@ namespace MelbeBex.Tests
             }
 
             VehicleSelectionProvider.CentralDBDataSource = this.dataSource;
+            VehicleSelectionProvider.CentralDBUserID = "reader";
+            VehicleSelectionProvider.CentralDBPassword = "any";
             VehicleSelectionProvider provider = VehicleSelectionProvider.GetInstance();
 
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6, 7 }, provider.GetAllDescriptionIdsFromCentralDB("x.12.13").OrderBy(i => i));

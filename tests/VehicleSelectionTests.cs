@@ -23,6 +23,7 @@ namespace MelbeBex.Tests
             Assert.Equal("Engine 1701120101 - System 170112010101 - Gearbox 17011201010101 - Equipment 1701120101010101", selection.ToStringFromSystemType(true));
             Assert.Equal("Volkswagen - Model 1701 - 2012 - Engine 1701120101 1.2L - System 170112010101 - Gearbox 17011201010101 - Equipment 1701120101010101", selection.ToStringForStatusList());
             Assert.Equal(new[] { selection }, VehicleSelection.GetVehicleSelctionsLimitedBy(provider.GetBrandFromID("17"), new List<VehicleSelection> { other, selection }));
+            Assert.Equal(2, new HashSet<VehicleSelection> { selection, other, new VehicleSelection("1701120101010101") }.Count);
 
             selection.ClearAfterType(typeof(VehicleYear));
             Assert.False(selection.IsCompleteSelection);

@@ -149,7 +149,7 @@ namespace MelbeBex.Common.External.VehicleSelection
 
         public override int GetHashCode()
         {            
-            return base.GetHashCode();
+            return this.VehicleEquipment == null ? base.GetHashCode() : this.VehicleEquipment.ID.GetHashCode();
         }
 
         public string ToStringFromYear()

@@ -303,26 +303,29 @@ namespace MelbeBex.Common.External.VehicleSelection
             CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            Dictionary<string, string> equipmentProtDictionary = new Dictionary<string, string>();
+            lock (dbLock)
+            {
+                Dictionary<string, string> equipmentProtDictionary = new Dictionary<string, string>();
 
-            if (xCommand is OleDbCommand)
-            {
-                xCommand.CommandText = string.Format(SQL_SELECT_EQUIPMENT_OPTIMIZED_FROM_AUSSTATTUNG, EquipmentTableName);
-            }
-            else if (xCommand is SqlCeCommand || xCommand is SqlCommand)
-            {
-                xCommand.CommandText = string.Format(SQL_SELECT_EQUIPMENT_OPTIMIZED_FROM_AUSSTATTUNG, EquipmentTableName).Replace("mid(", "substring(");
-            }
-
-            using (DbDataReader reader = xCommand.ExecuteReader())
-            {
-                while (reader.Read())
+                if (xCommand is OleDbCommand)
                 {
-                    equipmentProtDictionary.Add(reader.GetString(0), reader.GetString(1));
+                    xCommand.CommandText = string.Format(SQL_SELECT_EQUIPMENT_OPTIMIZED_FROM_AUSSTATTUNG, EquipmentTableName);
                 }
-            }
+                else if (xCommand is SqlCeCommand || xCommand is SqlCommand)
+                {
+                    xCommand.CommandText = string.Format(SQL_SELECT_EQUIPMENT_OPTIMIZED_FROM_AUSSTATTUNG, EquipmentTableName).Replace("mid(", "substring(");
+                }
 
-            return equipmentProtDictionary;
+                using (DbDataReader reader = xCommand.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        equipmentProtDictionary.Add(reader.GetString(0), reader.GetString(1));
+                    }
+                }
+
+                return equipmentProtDictionary;
+            }
         }
 
         public Dictionary<string, string> GetEquipmentsAndProtocolsParallel()
@@ -330,27 +333,30 @@ namespace MelbeBex.Common.External.VehicleSelection
             CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            Dictionary<string, string> equipmentProtDictionary = new Dictionary<string, string>();
-
-            if (xCommand is OleDbCommand)
+            lock (dbLock)
             {
-                xCommand.CommandText = string.Format(SQL_SELECT_EQUIPMENT_OPTIMIZED_PARALLEL_FROM_AUSSTATTUNG, EquipmentTableName);
-            }
+                Dictionary<string, string> equipmentProtDictionary = new Dictionary<string, string>();
 
-            if (xCommand is SqlCeCommand || xCommand is SqlCommand)
-            {
-                xCommand.CommandText = string.Format(SQL_SELECT_EQUIPMENT_OPTIMIZED_PARALLEL_FROM_AUSSTATTUNG, EquipmentTableName).Replace("mid(", "substring(");
-            }
-
-            using (DbDataReader reader = xCommand.ExecuteReader())
-            {
-                while (reader.Read())
+                if (xCommand is OleDbCommand)
                 {
-                    equipmentProtDictionary.Add(reader.GetString(0), reader.GetString(1));
+                    xCommand.CommandText = string.Format(SQL_SELECT_EQUIPMENT_OPTIMIZED_PARALLEL_FROM_AUSSTATTUNG, EquipmentTableName);
                 }
-            }
 
-            return equipmentProtDictionary;
+                if (xCommand is SqlCeCommand || xCommand is SqlCommand)
+                {
+                    xCommand.CommandText = string.Format(SQL_SELECT_EQUIPMENT_OPTIMIZED_PARALLEL_FROM_AUSSTATTUNG, EquipmentTableName).Replace("mid(", "substring(");
+                }
+
+                using (DbDataReader reader = xCommand.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        equipmentProtDictionary.Add(reader.GetString(0), reader.GetString(1));
+                    }
+                }
+
+                return equipmentProtDictionary;
+            }
         }
 
         #endregion Vehicle selection Methods : getters

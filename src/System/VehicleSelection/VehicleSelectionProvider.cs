@@ -209,20 +209,23 @@ namespace MelbeBex.Common.External.VehicleSelection
             }
             else
             {
-                try
+                lock (dbLock)
                 {
-                    xCommand.CommandText = "select * from xnews where xxxxnr like @id";
-                    xCommand.Parameters.Clear();
-                    AddParameter("@id", item.ID + "%");
-                    using (var r = xCommand.ExecuteReader())
+                    try
                     {
-                        return r.Read();
+                        xCommand.CommandText = "select * from xnews where xxxxnr like @id";
+                        xCommand.Parameters.Clear();
+                        AddParameter("@id", item.ID + "%");
+                        using (var r = xCommand.ExecuteReader())
+                        {
+                            return r.Read();
+                        }
                     }
-                }
-                catch
-                {
-                    overridenNewCarSelectionPart = new List<string>();
-                    return false;
+                    catch
+                    {
+                        overridenNewCarSelectionPart = new List<string>();
+                        return false;
+                    }
                 }
             }
         }
@@ -232,52 +235,58 @@ namespace MelbeBex.Common.External.VehicleSelection
         }
         public bool IsOBDFunctionNew(string OBD1_Prot, int textid)
         {
-            try
+            lock (dbLock)
             {
-                xCommand.CommandText = "select * from FunctionNews where OBD1_Prot=@prot and func =@func";
-                xCommand.Parameters.Clear();
-                AddParameter("@prot", OBD1_Prot ?? "");
-                AddParameter("@func", textid);
-                using (var r = xCommand.ExecuteReader())
+                try
                 {
-                    return r.Read();
+                    xCommand.CommandText = "select * from FunctionNews where OBD1_Prot=@prot and func =@func";
+                    xCommand.Parameters.Clear();
+                    AddParameter("@prot", OBD1_Prot ?? "");
+                    AddParameter("@func", textid);
+                    using (var r = xCommand.ExecuteReader())
+                    {
+                        return r.Read();
+                    }
                 }
-            }
-            catch
-            {
-                return false;
+                catch
+                {
+                    return false;
+                }
             }
         }
         public List<VehicleEngine> GetEnginesOnModelWithNames(string p, List<string> list)
         {
-            List<VehicleEngine> Engines = new List<VehicleEngine>();
-            xCommand.Parameters.Clear();
-            AddParameter("@p", p + "%");
-            string sql = "select SysTypNr, xNr, x, x_descr_ID, PKT_x, Volym from " + this.EngineTableName + " WHERE xNr like @p and ( x like ";
-            for (int i = 0; i < list.Count; i++)
+            lock (dbLock)
             {
-                sql += "@x" + i;
-                AddParameter("@x" + i, "%" + list[i] + "%");
-                if (i < list.Count - 1)
+                List<VehicleEngine> Engines = new List<VehicleEngine>();
+                xCommand.Parameters.Clear();
+                AddParameter("@p", p + "%");
+                string sql = "select SysTypNr, xNr, x, x_descr_ID, PKT_x, Volym from " + this.EngineTableName + " WHERE xNr like @p and ( x like ";
+                for (int i = 0; i < list.Count; i++)
                 {
-                    sql += " or x like ";
+                    sql += "@x" + i;
+                    AddParameter("@x" + i, "%" + list[i] + "%");
+                    if (i < list.Count - 1)
+                    {
+                        sql += " or x like ";
+                    }
                 }
-            }
-            sql += ")";
+                sql += ")";
 
-            xCommand.CommandText = sql;
-            using (var r = xCommand.ExecuteReader())
-            {
-                while (r.Read())
+                xCommand.CommandText = sql;
+                using (var r = xCommand.ExecuteReader())
                 {
-                    string _theId = r[3].ToString();
-                    int id = 0;
-                    int.TryParse(_theId, out id);
-                    Engines.Add(new VehicleEngine(r.GetString(0), r.GetString(1), r.GetString(2), id, r.GetString(4), r.GetString(5)));
+                    while (r.Read())
+                    {
+                        string _theId = r[3].ToString();
+                        int id = 0;
+                        int.TryParse(_theId, out id);
+                        Engines.Add(new VehicleEngine(r.GetString(0), r.GetString(1), r.GetString(2), id, r.GetString(4), r.GetString(5)));
+                    }
                 }
-            }
 
-            return Engines;
+                return Engines;
+            }
         }
         void AddParameter(string name, object value)
         {

@@ -17,6 +17,16 @@ namespace MelbeBex.Common.External.VehicleSelection
 		public static string CentralDBDataSource { get; set; } = "dbserver.example\\sqlinstance";
 
 		/// <summary>
+		/// The SQL Server login (user ID) for the central VehicleSelection databases.
+		/// </summary>
+		public static string CentralDBUserID { get; set; }
+
+		/// <summary>
+		/// The password of the central VehicleSelection databases' login.
+		/// </summary>
+		public static string CentralDBPassword { get; set; }
+
+		/// <summary>
 		/// Throws exception if dbconnection is not set. Method to be called before any kind of operation
 		/// is being performed.
 		/// </summary>
@@ -97,7 +107,7 @@ namespace MelbeBex.Common.External.VehicleSelection
 			string[] parts = version.Split('.');
 			version = "_" + parts[1] + parts[2];
 			List<int> result = new List<int>();
-			using (SqlConnection connection = new SqlConnection("Data Source=" + CentralDBDataSource + ";Initial Catalog=VehicleSelection" + version + ";User ID=sa;Password=<password>"))
+			using (SqlConnection connection = new SqlConnection("Data Source=" + CentralDBDataSource + ";Initial Catalog=VehicleSelection" + version + ";User ID=" + CentralDBUserID + ";Password=" + CentralDBPassword))
 			{
 				connection.Open();
 
@@ -174,78 +184,81 @@ namespace MelbeBex.Common.External.VehicleSelection
 		/// <returns>List of OBDFunctions</returns>
 		private List<OBDFunction> GetOBDFunctions(string query, Type functionType)
 		{
-			List<OBDFunction> functions = new List<OBDFunction>();
-			
-			xCommand.CommandText = query;
-			using (DbDataReader reader = xCommand.ExecuteReader())
+			lock (dbLock)
 			{
-				while (reader.Read())
+				List<OBDFunction> functions = new List<OBDFunction>();
+			
+				xCommand.CommandText = query;
+				using (DbDataReader reader = xCommand.ExecuteReader())
 				{
-					int textId = reader.GetInt32(0);
-					int helpId = reader.GetInt32(1);
-					string vsPath = reader.GetString(2);
-					string obdProtocol = reader.GetString(3);
+					while (reader.Read())
+					{
+						int textId = reader.GetInt32(0);
+						int helpId = reader.GetInt32(1);
+						string vsPath = reader.GetString(2);
+						string obdProtocol = reader.GetString(3);
 					
-					OBDFunction existing = functions.Find(delegate(OBDFunction function)
-					                	{
-					                		return function.TextID == textId;
-					                	});
-
-					if (existing != null)
-					{
-						existing.Locations.Add(new OBDFunction.OBDFunctionLocation
+						OBDFunction existing = functions.Find(delegate(OBDFunction function)
 						                	{
-						                		vsPath = vsPath,
-						                		OBD1_Prot = obdProtocol,
-						                		HelpID = helpId,
-						                		ParentFunction = existing
+						                		return function.TextID == textId;
 						                	});
-					}
-					else
-					{
-						OBDFunction newFunction = new OBDFunction();
 
-						if (functionType.Name.EndsWith("AdjustFunction"))
+						if (existing != null)
 						{
-							newFunction = new AdjustFunction
+							existing.Locations.Add(new OBDFunction.OBDFunctionLocation
 							                	{
-							                		TextID = textId,
-							                		Text = GetText(textId),
-							                		Locations = new List<OBDFunction.OBDFunctionLocation>()
-							                	};
+							                		vsPath = vsPath,
+							                		OBD1_Prot = obdProtocol,
+							                		HelpID = helpId,
+							                		ParentFunction = existing
+							                	});
 						}
-						if (functionType.Name.EndsWith("WRFunction"))
+						else
 						{
-							newFunction = new WRFunction
+							OBDFunction newFunction = new OBDFunction();
+
+							if (functionType.Name.EndsWith("AdjustFunction"))
 							{
-								TextID = textId,
-								Text = GetText(textId),
-								Locations = new List<OBDFunction.OBDFunctionLocation>()
-							};
-						}
-						if (functionType.Name.EndsWith("AdjustTestFunction"))
-						{
-							newFunction = new AdjustTestFunction
+								newFunction = new AdjustFunction
+								                	{
+								                		TextID = textId,
+								                		Text = GetText(textId),
+								                		Locations = new List<OBDFunction.OBDFunctionLocation>()
+								                	};
+							}
+							if (functionType.Name.EndsWith("WRFunction"))
 							{
-								TextID = textId,
-								Text = GetText(textId),
-								Locations = new List<OBDFunction.OBDFunctionLocation>()
-							};
-						}
+								newFunction = new WRFunction
+								{
+									TextID = textId,
+									Text = GetText(textId),
+									Locations = new List<OBDFunction.OBDFunctionLocation>()
+								};
+							}
+							if (functionType.Name.EndsWith("AdjustTestFunction"))
+							{
+								newFunction = new AdjustTestFunction
+								{
+									TextID = textId,
+									Text = GetText(textId),
+									Locations = new List<OBDFunction.OBDFunctionLocation>()
+								};
+							}
 						
-						newFunction.IsFromISI = reader.GetString(3).StartsWith("8");
-						newFunction.Locations.Add(new OBDFunction.OBDFunctionLocation
-						                 	{
-						                 		vsPath = vsPath,
-						                 		OBD1_Prot = obdProtocol,
-						                 		ParentFunction = newFunction,
-						                 		HelpID = helpId
-						                 	});
-						functions.Add(newFunction);
-					}					
+							newFunction.IsFromISI = reader.GetString(3).StartsWith("8");
+							newFunction.Locations.Add(new OBDFunction.OBDFunctionLocation
+							                 	{
+							                 		vsPath = vsPath,
+							                 		OBD1_Prot = obdProtocol,
+							                 		ParentFunction = newFunction,
+							                 		HelpID = helpId
+							                 	});
+							functions.Add(newFunction);
+						}					
+					}
 				}
+				return functions;
 			}
-			return functions;
 		}
 
 		/// <summary>

@@ -187,17 +187,20 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            List<VehicleModel> ret = new List<VehicleModel>();
-            this.xCommand.CommandText = "SELECT * FROM " + ModelTableName;
-            using (DbDataReader dr = this.xCommand.ExecuteReader())
+            lock (dbLock)
             {
-                while (dr.Read())
+                List<VehicleModel> ret = new List<VehicleModel>();
+                this.xCommand.CommandText = "SELECT * FROM " + ModelTableName;
+                using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
-                    ret.Add(new VehicleModel(dr.GetString(dr.GetOrdinal("MaerkeNr")), dr.GetString(dr.GetOrdinal("ModellNr")), dr.GetString(dr.GetOrdinal("Modell"))));
-                    if (dr.FieldCount > 3) ret[ret.Count - 1].Modell_Sort = dr.GetInt32(dr.GetOrdinal("Modell_Sort"));
+                    while (dr.Read())
+                    {
+                        ret.Add(new VehicleModel(dr.GetString(dr.GetOrdinal("MaerkeNr")), dr.GetString(dr.GetOrdinal("ModellNr")), dr.GetString(dr.GetOrdinal("Modell"))));
+                        if (dr.FieldCount > 3) ret[ret.Count - 1].Modell_Sort = dr.GetInt32(dr.GetOrdinal("Modell_Sort"));
+                    }
                 }
+                return ret;
             }
-            return ret;
         }
 
         /// <summary>
@@ -208,28 +211,31 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            List<VehicleYear> ret = new List<VehicleYear>();
-            this.xCommand.CommandText = "SELECT ModellNr, AarNr, Aar, AarNr_descr_ID FROM " + ModelDescriptionTable;
-            using (DbDataReader dr = this.xCommand.ExecuteReader())
+            lock (dbLock)
             {
-                while (dr.Read())
+                List<VehicleYear> ret = new List<VehicleYear>();
+                this.xCommand.CommandText = "SELECT ModellNr, AarNr, Aar, AarNr_descr_ID FROM " + ModelDescriptionTable;
+                using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
-                    VehicleYear year;
-                    if (dr.IsDBNull(3))
+                    while (dr.Read())
                     {
-                        year = new VehicleYear(dr.GetString(0), dr.GetString(1), dr.GetString(2), 0);
+                        VehicleYear year;
+                        if (dr.IsDBNull(3))
+                        {
+                            year = new VehicleYear(dr.GetString(0), dr.GetString(1), dr.GetString(2), 0);
+                        }
+                        else
+                        {
+                            string str = dr[3].ToString();
+                            int dictid = 0;
+                            int.TryParse(str, out dictid);
+                            year = new VehicleYear(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid);
+                        }
+                        ret.Add(year);
                     }
-                    else
-                    {
-                        string str = dr[3].ToString();
-                        int dictid = 0;
-                        int.TryParse(str, out dictid);
-                        year = new VehicleYear(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid);
-                    }
-                    ret.Add(year);
                 }
+                return ret;
             }
-            return ret;
         }
 
         /// <summary>
@@ -240,16 +246,19 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            List<VehicleSystemType> ret = new List<VehicleSystemType>();
-            this.xCommand.CommandText = "SELECT DISTINCT AarNr,SystypNr, Systyp FROM " + ModelTextTable;
-            using (DbDataReader dr = this.xCommand.ExecuteReader())
+            lock (dbLock)
             {
-                while (dr.Read())
+                List<VehicleSystemType> ret = new List<VehicleSystemType>();
+                this.xCommand.CommandText = "SELECT DISTINCT AarNr,SystypNr, Systyp FROM " + ModelTextTable;
+                using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
-                    ret.Add(new VehicleSystemType(dr.GetString(0), dr.GetString(1), dr.GetString(2)));
+                    while (dr.Read())
+                    {
+                        ret.Add(new VehicleSystemType(dr.GetString(0), dr.GetString(1), dr.GetString(2)));
+                    }
                 }
+                return ret;
             }
-            return ret;
         }
 
         /// <summary>
@@ -260,19 +269,22 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            List<VehicleEngine> ret = new List<VehicleEngine>();
-            this.xCommand.CommandText = "SELECT SysTypNr, xNr, x, x_descr_ID, PKT_x, Volym FROM " + EngineTableName;
-            using (DbDataReader dr = this.xCommand.ExecuteReader())
+            lock (dbLock)
             {
-                while (dr.Read())
+                List<VehicleEngine> ret = new List<VehicleEngine>();
+                this.xCommand.CommandText = "SELECT SysTypNr, xNr, x, x_descr_ID, PKT_x, Volym FROM " + EngineTableName;
+                using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
-                    string str = dr[3].ToString();
-                    int dictid = 0;
-                    int.TryParse(str, out dictid);
-                    ret.Add(new VehicleEngine(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid, dr.GetString(4), dr.GetString(5)));
+                    while (dr.Read())
+                    {
+                        string str = dr[3].ToString();
+                        int dictid = 0;
+                        int.TryParse(str, out dictid);
+                        ret.Add(new VehicleEngine(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid, dr.GetString(4), dr.GetString(5)));
+                    }
                 }
+                return ret;
             }
-            return ret;
         }
 
         /// <summary>
@@ -283,19 +295,22 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            List<VehicleSystem> ret = new List<VehicleSystem>();
-            this.xCommand.CommandText = "SELECT xNr, xxNr, xx, xx_descr_ID, PKT_xx, PKT_xxd FROM " + ModelAttributeTable;
-            using (DbDataReader dr = this.xCommand.ExecuteReader())
+            lock (dbLock)
             {
-                while (dr.Read())
+                List<VehicleSystem> ret = new List<VehicleSystem>();
+                this.xCommand.CommandText = "SELECT xNr, xxNr, xx, xx_descr_ID, PKT_xx, PKT_xxd FROM " + ModelAttributeTable;
+                using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
-                    string str = dr[3].ToString();
-                    int dictid = 0;
-                    int.TryParse(str, out dictid);
-                    ret.Add(new VehicleSystem(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid, dr.GetString(4), dr.GetString(5)));
+                    while (dr.Read())
+                    {
+                        string str = dr[3].ToString();
+                        int dictid = 0;
+                        int.TryParse(str, out dictid);
+                        ret.Add(new VehicleSystem(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid, dr.GetString(4), dr.GetString(5)));
+                    }
                 }
+                return ret;
             }
-            return ret;
         }
 
         /// <summary>
@@ -306,19 +321,22 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            List<VehicleGearbox> ret = new List<VehicleGearbox>();
-            this.xCommand.CommandText = "SELECT xxNr, xxxNr, xxx, xxx_descr_ID FROM " + GearboxTableName;
-            using (DbDataReader dr = this.xCommand.ExecuteReader())
+            lock (dbLock)
             {
-                while (dr.Read())
+                List<VehicleGearbox> ret = new List<VehicleGearbox>();
+                this.xCommand.CommandText = "SELECT xxNr, xxxNr, xxx, xxx_descr_ID FROM " + GearboxTableName;
+                using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
-                    string str = dr[3].ToString();
-                    int dictid = 0;
-                    int.TryParse(str, out dictid);
-                    ret.Add(new VehicleGearbox(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid));
+                    while (dr.Read())
+                    {
+                        string str = dr[3].ToString();
+                        int dictid = 0;
+                        int.TryParse(str, out dictid);
+                        ret.Add(new VehicleGearbox(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid));
+                    }
                 }
+                return ret;
             }
-            return ret;
         }
 
         /// <summary>
@@ -329,19 +347,22 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            List<VehicleEquipment> ret = new List<VehicleEquipment>();
-            this.xCommand.CommandText = "SELECT DISTINCT xxxNr, xxxxNr, xxxx, xxxx_descr_ID, Par_Prot, Blink_Prot, OBD1_Prot, OBD2_Prot, ECU_Par, ECU_Blink, ECU_OBD, NON_EU FROM " + EquipmentTableName;
-            using (DbDataReader dr = this.xCommand.ExecuteReader())
+            lock (dbLock)
             {
-                while (dr.Read())
+                List<VehicleEquipment> ret = new List<VehicleEquipment>();
+                this.xCommand.CommandText = "SELECT DISTINCT xxxNr, xxxxNr, xxxx, xxxx_descr_ID, Par_Prot, Blink_Prot, OBD1_Prot, OBD2_Prot, ECU_Par, ECU_Blink, ECU_OBD, NON_EU FROM " + EquipmentTableName;
+                using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
-                    string str = dr[3].ToString();
-                    int dictid = 0;
-                    int.TryParse(str, out dictid);
-                    ret.Add(new VehicleEquipment(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid, dr.GetString(4), dr.GetString(5), dr.GetString(6), dr.GetString(7), dr.GetString(8), dr.GetString(9), dr.GetString(10), dr.GetString(11)));
+                    while (dr.Read())
+                    {
+                        string str = dr[3].ToString();
+                        int dictid = 0;
+                        int.TryParse(str, out dictid);
+                        ret.Add(new VehicleEquipment(dr.GetString(0), dr.GetString(1), dr.GetString(2), dictid, dr.GetString(4), dr.GetString(5), dr.GetString(6), dr.GetString(7), dr.GetString(8), dr.GetString(9), dr.GetString(10), dr.GetString(11)));
+                    }
                 }
+                return ret;
             }
-            return ret;
         }
 
         /// <summary>
@@ -353,16 +374,19 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            List<string> ret = new List<string>();
-            String sql = "SELECT DISTINCT xxxxNr FROM " + EquipmentTableName + " WHERE OBD1_Prot =  @p0";
-            using (DbDataReader dr = this.ExecuteReaderWithParameters(sql, protocolName))
+            lock (dbLock)
             {
-                while (dr.Read())
+                List<string> ret = new List<string>();
+                String sql = "SELECT DISTINCT xxxxNr FROM " + EquipmentTableName + " WHERE OBD1_Prot =  @p0";
+                using (DbDataReader dr = this.ExecuteReaderWithParameters(sql, protocolName))
                 {
-                    ret.Add(dr.GetString(0));
+                    while (dr.Read())
+                    {
+                        ret.Add(dr.GetString(0));
+                    }
                 }
+                return ret;
             }
-            return ret;
         }
 
         #endregion
@@ -427,11 +451,14 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfDatabaseIsConnectedOtherwiseThrowInvalidOperationException();
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
-            String sql = "SELECT xxxxNr, OBD1_Prot FROM " + EquipmentTableName + " WHERE xxxxNr LIKE  @p0 AND OBD1_Prot <> ''";
-            using (DbDataReader dr = this.ExecuteReaderWithParameters(sql, year.GetID() + "%"))
+            lock (dbLock)
             {
-                if (dr.Read()) return true;
-                return false;
+                String sql = "SELECT xxxxNr, OBD1_Prot FROM " + EquipmentTableName + " WHERE xxxxNr LIKE  @p0 AND OBD1_Prot <> ''";
+                using (DbDataReader dr = this.ExecuteReaderWithParameters(sql, year.GetID() + "%"))
+                {
+                    if (dr.Read()) return true;
+                    return false;
+                }
             }
         }
 
@@ -522,33 +549,36 @@ namespace MelbeBex.Common.External.VehicleSelection
                 return l;
             }
 
-            String sql = "SELECT DISTINCT xxxxNr, " + protType + " FROM " + EquipmentTableName + " WHERE " + protType + " <> ''";
-            this.xCommand.CommandText = sql;
-
-            using (DbDataReader dr = this.xCommand.ExecuteReader())
+            lock (dbLock)
             {
-                while (dr.Read())
+                String sql = "SELECT DISTINCT xxxxNr, " + protType + " FROM " + EquipmentTableName + " WHERE " + protType + " <> ''";
+                this.xCommand.CommandText = sql;
+
+                using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
-                    string systemid = dr.GetString(0);
-                    string protocol = dr.GetString(1);
-                    var temp = systemid + ";" + protocol;
-                    if (protocol.StartsWith("8"))
+                    while (dr.Read())
                     {
-                        l.Add(temp); //add the original "draget obd1 protocol"
-                        List<String> protocols = new List<string>(MelbeBex.Common.Protocol.ProtocolProvider.GetInstance().
-                                GetOBDProtocolData(protocol).Split('\n')); //Get PCM protocol data and fetches all "protocol lines"
-                        foreach (string protocoladres in protocols.FindAll(s => { return s.StartsWith("IDT", StringComparison.OrdinalIgnoreCase); })) //find all IDT or Idt in the protocol data
+                        string systemid = dr.GetString(0);
+                        string protocol = dr.GetString(1);
+                        var temp = systemid + ";" + protocol;
+                        if (protocol.StartsWith("8"))
                         {
-                            String idtadres = protocoladres.Split(' ')[2]; //fetch the protocol address
-                            if (!l.Contains(temp + ";" + idtadres))
-                                l.Add(temp + ";" + idtadres); //add a new line <mmodnr>;<80_2_97_33>;<ID007D> if the id has not already been added to the linelist
+                            l.Add(temp); //add the original "draget obd1 protocol"
+                            List<String> protocols = new List<string>(MelbeBex.Common.Protocol.ProtocolProvider.GetInstance().
+                                    GetOBDProtocolData(protocol).Split('\n')); //Get PCM protocol data and fetches all "protocol lines"
+                            foreach (string protocoladres in protocols.FindAll(s => { return s.StartsWith("IDT", StringComparison.OrdinalIgnoreCase); })) //find all IDT or Idt in the protocol data
+                            {
+                                String idtadres = protocoladres.Split(' ')[2]; //fetch the protocol address
+                                if (!l.Contains(temp + ";" + idtadres))
+                                    l.Add(temp + ";" + idtadres); //add a new line <mmodnr>;<80_2_97_33>;<ID007D> if the id has not already been added to the linelist
+                            }
+                            continue;
                         }
-                        continue;
+                        l.Add(temp);
                     }
-                    l.Add(temp);
                 }
+                return l;
             }
-            return l;
         }
 
         /// <summary>
