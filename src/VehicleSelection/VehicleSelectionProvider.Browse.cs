@@ -121,7 +121,7 @@ namespace MelbeBex.Common.External.VehicleSelection
                 List<VehicleSystemType> systemType = new List<VehicleSystemType>();
                 string aarNr = year.AarNr;
 
-                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_ALL_SYSTEM_BY_YEAR_FORM_MMOD, ModelTextTable, EscapeSqlValue(aarNr));
+                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_ALL_SYSTEM_BY_YEAR_FORM_MMOD, SystemTypeTableName, EscapeSqlValue(aarNr));
 
                 using (DbDataReader reader = xCommand.ExecuteReader())
                 {
@@ -200,7 +200,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             {
                 List<VehicleSystem> systems = new List<VehicleSystem>();
 
-                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_SYSTEMS_FROM_SYSTEM, ModelAttributeTable, EscapeSqlValue(engine.EngineNumber));
+                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_SYSTEMS_FROM_SYSTEM, SystemTableName, EscapeSqlValue(engine.EngineNumber));
 
                 using (DbDataReader reader = xCommand.ExecuteReader())
                 {
@@ -557,7 +557,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             lock (dbLock)
             {
                 VehicleYear year = null;
-                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_YEAR_FROM_ID_MMMOD, ModelDescriptionTable, EscapeSqlValue(id));
+                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_YEAR_FROM_ID_MMMOD, YearTableName, EscapeSqlValue(id));
 
                 using (DbDataReader reader = xCommand.ExecuteReader())
                 {
@@ -596,7 +596,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             lock (dbLock)
             {
                 VehicleYear year = null;
-                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_YEAR_FROM_NAME_MMMOD, ModelDescriptionTable, EscapeSqlValue(data), EscapeSqlValue(vehicleModel.ModellNr));
+                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_YEAR_FROM_NAME_MMMOD, YearTableName, EscapeSqlValue(data), EscapeSqlValue(vehicleModel.ModellNr));
 
                 using (DbDataReader reader = xCommand.ExecuteReader())
                 {
@@ -645,7 +645,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             lock (dbLock)
             {
                 VehicleSystemType systemType = null;
-                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_SYSTEM_BY_ID_FROM_MMMOD, ModelTextTable, EscapeSqlValue(id));
+                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_SYSTEM_BY_ID_FROM_MMMOD, SystemTypeTableName, EscapeSqlValue(id));
 
                 using (DbDataReader reader = xCommand.ExecuteReader())
                 {

@@ -44,8 +44,8 @@ namespace MelbeBex.Common.External.VehicleSelection
 		private void CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException()
 		{
 			if (String.IsNullOrEmpty(BrandTableName) || String.IsNullOrEmpty(ModelTableName) ||
-				String.IsNullOrEmpty(ModelDescriptionTable) || String.IsNullOrEmpty(ModelTextTable) ||
-				String.IsNullOrEmpty(EngineTableName) || String.IsNullOrEmpty(ModelAttributeTable) ||
+				String.IsNullOrEmpty(YearTableName) || String.IsNullOrEmpty(SystemTypeTableName) ||
+				String.IsNullOrEmpty(EngineTableName) || String.IsNullOrEmpty(SystemTableName) ||
 				String.IsNullOrEmpty(GearboxTableName) || String.IsNullOrEmpty(EquipmentTableName))
 			{
 				if ((customMmod == null) || (customMmod.Count == 0))
@@ -138,10 +138,10 @@ namespace MelbeBex.Common.External.VehicleSelection
 			List<OBDFunction> functions = new List<OBDFunction>();
 			string query = Resources.GetOBDFunctions;
 			query = query.Replace("#YEARID#", year.ID);
-			query = query.Replace("#X3#", ModelDescriptionTable);
-			query = query.Replace("#X4#", ModelTextTable);
+			query = query.Replace("#X3#", YearTableName);
+			query = query.Replace("#X4#", SystemTypeTableName);
 			query = query.Replace("#X5#", EngineTableName);
-			query = query.Replace("#X6#", ModelAttributeTable);
+			query = query.Replace("#X6#", SystemTableName);
 			query = query.Replace("#X7#", GearboxTableName);
 			query = query.Replace("#X8#", EquipmentTableName);
 			query = query.Replace("#FUNCTABLE#", "OBDProtocolToAdjustment");
@@ -150,10 +150,10 @@ namespace MelbeBex.Common.External.VehicleSelection
 
 			query = Resources.GetOBDFunctions;
 			query = query.Replace("#YEARID#", year.ID);
-			query = query.Replace("#X3#", ModelDescriptionTable);
-			query = query.Replace("#X4#", ModelTextTable);
+			query = query.Replace("#X3#", YearTableName);
+			query = query.Replace("#X4#", SystemTypeTableName);
 			query = query.Replace("#X5#", EngineTableName);
-			query = query.Replace("#X6#", ModelAttributeTable);
+			query = query.Replace("#X6#", SystemTableName);
 			query = query.Replace("#X7#", GearboxTableName);
 			query = query.Replace("#X8#", EquipmentTableName);
 			query = query.Replace("#FUNCTABLE#", "OBDProtocolToCoding");
@@ -162,10 +162,10 @@ namespace MelbeBex.Common.External.VehicleSelection
 
 			query = Resources.GetOBDFunctions;
 			query = query.Replace("#YEARID#", year.ID);
-			query = query.Replace("#X3#", ModelDescriptionTable);
-			query = query.Replace("#X4#", ModelTextTable);
+			query = query.Replace("#X3#", YearTableName);
+			query = query.Replace("#X4#", SystemTypeTableName);
 			query = query.Replace("#X5#", EngineTableName);
-			query = query.Replace("#X6#", ModelAttributeTable);
+			query = query.Replace("#X6#", SystemTableName);
 			query = query.Replace("#X7#", GearboxTableName);
 			query = query.Replace("#X8#", EquipmentTableName);
 			query = query.Replace("#FUNCTABLE#", "OBDProtocolToTest");

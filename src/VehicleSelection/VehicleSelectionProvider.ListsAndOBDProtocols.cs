@@ -40,7 +40,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             lock (dbLock)
             {
                 VehicleSystem ret = null;
-                String sql = "SELECT xNr, xxNr, xx, xx_descr_ID, PKT_xx, PKT_xxd FROM " + ModelAttributeTable + " WHERE xxNr=@p0";
+                String sql = "SELECT xNr, xxNr, xx, xx_descr_ID, PKT_xx, PKT_xxd FROM " + SystemTableName + " WHERE xxNr=@p0";
                 using (DbDataReader dr = this.ExecuteReaderWithParameters(sql, id))
                 {
                     if (dr.Read())
@@ -214,7 +214,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             lock (dbLock)
             {
                 List<VehicleYear> ret = new List<VehicleYear>();
-                this.xCommand.CommandText = "SELECT ModellNr, AarNr, Aar, AarNr_descr_ID FROM " + ModelDescriptionTable;
+                this.xCommand.CommandText = "SELECT ModellNr, AarNr, Aar, AarNr_descr_ID FROM " + YearTableName;
                 using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
                     while (dr.Read())
@@ -249,7 +249,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             lock (dbLock)
             {
                 List<VehicleSystemType> ret = new List<VehicleSystemType>();
-                this.xCommand.CommandText = "SELECT DISTINCT AarNr,SystypNr, Systyp FROM " + ModelTextTable;
+                this.xCommand.CommandText = "SELECT DISTINCT AarNr,SystypNr, Systyp FROM " + SystemTypeTableName;
                 using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
                     while (dr.Read())
@@ -298,7 +298,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             lock (dbLock)
             {
                 List<VehicleSystem> ret = new List<VehicleSystem>();
-                this.xCommand.CommandText = "SELECT xNr, xxNr, xx, xx_descr_ID, PKT_xx, PKT_xxd FROM " + ModelAttributeTable;
+                this.xCommand.CommandText = "SELECT xNr, xxNr, xx, xx_descr_ID, PKT_xx, PKT_xxd FROM " + SystemTableName;
                 using (DbDataReader dr = this.xCommand.ExecuteReader())
                 {
                     while (dr.Read())
@@ -705,10 +705,10 @@ namespace MelbeBex.Common.External.VehicleSelection
             List<string> list = new List<string>();
             list.Add(this.BrandTableName);
             list.Add(this.ModelTableName);
-            list.Add(this.ModelDescriptionTable);
-            list.Add(this.ModelTextTable);
+            list.Add(this.YearTableName);
+            list.Add(this.SystemTypeTableName);
             list.Add(this.EngineTableName);
-            list.Add(this.ModelAttributeTable);
+            list.Add(this.SystemTableName);
             list.Add(this.GearboxTableName);
             list.Add(this.EquipmentTableName);
             return list;

@@ -28,10 +28,10 @@ namespace MelbeBex.Common.External.VehicleSelection
 
     private string BrandTableName;
     private string ModelTableName;
-    private string ModelDescriptionTable;
-    private string ModelTextTable;
+    private string YearTableName;
+    private string SystemTypeTableName;
     private string EngineTableName;
-    private string ModelAttributeTable;
+    private string SystemTableName;
     private string GearboxTableName;
     private string EquipmentTableName;
 
@@ -113,10 +113,10 @@ namespace MelbeBex.Common.External.VehicleSelection
 
       this.BrandTableName = "X" + appendix;
       this.ModelTableName = "Xx" + appendix;
-      this.ModelDescriptionTable = "Xxx" + appendix;
-      this.ModelTextTable = "Xxxx" + appendix;
+      this.YearTableName = "Xxx" + appendix;
+      this.SystemTypeTableName = "Xxxx" + appendix;
       this.EngineTableName = "Xxxxx" + appendix;
-      this.ModelAttributeTable = "Xxxxxx" + appendix;
+      this.SystemTableName = "Xxxxxx" + appendix;
       this.GearboxTableName = "Xxxxxxx" + appendix;
       this.EquipmentTableName = "Xxxxxxxx" + appendix;
     }
