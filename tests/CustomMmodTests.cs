@@ -16,9 +16,9 @@ namespace MelbeBex.Tests
                 AarNr = xxxxNr.Substring(0, 6), Aar = "2012",
                 SystypNr = xxxxNr.Substring(0, 8), Systyp = xxxxNr.Substring(6, 2),
                 xNr = xxxxNr.Substring(0, 10), x = "Engine", Pkt_x = "", Volym = "1.2",
-                GearboxNr = xxxxNr.Substring(0, 12), Gearbox = "System", GearboxPacket = "", GearboxPacketDescription = "",
-                SubsystemNr = xxxxNr.Substring(0, 14), Subsystem = "Gearbox",
-                xxxxNr = xxxxNr, Product = "Equipment " + xxxxNr.Substring(14),
+                xxNr = xxxxNr.Substring(0, 12), xx = "System", Pkt_xx = "", Pkt_xxd = "",
+                xxxNr = xxxxNr.Substring(0, 14), xxx = "Gearbox",
+                xxxxNr = xxxxNr, xxxx = "Equipment " + xxxxNr.Substring(14),
                 Par_Prot = "", Blink_Prot = "", OBD1_Prot = obd1, OBD2_Prot = "", ECU_Par = "", ECU_Blink = "", ECU_OBD = "", NON_EU = ""
             };
         }
@@ -40,6 +40,7 @@ namespace MelbeBex.Tests
             Assert.Equal(new[] { "Equipment 01", "Equipment 02" }, provider.GetEquipments(gearbox).Select(e => e.Text));
             Assert.Equal("12_1", provider.GetEquipmentFromID("1701120101010102").OBD1_Prot);
             Assert.Equal(new[] { "12_1", "80_2_97_33" }, provider.GetOBDProtocolNamesFromCarSelectionPart(year));
+            Assert.Equal(new[] { "Equipment 02", "Equipment 01" }, provider.GetDistinctValuesFromFieldInEquipmentBasedOnCarSelectionPart("xxxx", year));
             Assert.Equal(new[] { "1701120101010102;12_1", "1701120101010101;80_2_97_33", "1701120101010101;80_2_97_33;ID007D", "1701120101010101;80_2_97_33;ID007E" },
                 provider.ExecuteFor_GetAllProtocolsReferedToInVS_NEW(VehicleSelectionProtocolType.OBD1_Prot));
 

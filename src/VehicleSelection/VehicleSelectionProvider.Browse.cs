@@ -187,7 +187,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             {
                 var list = customMmod
                              .Where(b => b.xNr == engine.ID)
-                             .Select(b => new VehicleSystem(b.xNr, b.GearboxNr, b.Gearbox, b.xx_descr_ID, b.GearboxPacket, b.GearboxPacketDescription))
+                             .Select(b => new VehicleSystem(b.xNr, b.xxNr, b.xx, b.xx_descr_ID, b.Pkt_xx, b.Pkt_xxd))
                              .Distinct()
                              .ToList();
 
@@ -225,8 +225,8 @@ namespace MelbeBex.Common.External.VehicleSelection
             if (customMmod != null && customMmod.Count > 0)
             {
                 var list = customMmod
-                             .Where(b => b.GearboxNr == system.ID)
-                             .Select(b => new VehicleGearbox(b.GearboxNr, b.SubsystemNr, b.Subsystem, b.xxx_descr_ID))
+                             .Where(b => b.xxNr == system.ID)
+                             .Select(b => new VehicleGearbox(b.xxNr, b.xxxNr, b.xxx, b.xxx_descr_ID))
                              .Distinct()
                              .ToList();
 
@@ -264,8 +264,8 @@ namespace MelbeBex.Common.External.VehicleSelection
             if (customMmod != null && customMmod.Count > 0)
             {
                 var list = customMmod
-                             .Where(b => b.SubsystemNr == gearbox.ID)
-                             .Select(b => new VehicleEquipment(b.SubsystemNr, b.xxxxNr, b.Product, b.xxxx_descr_ID, b.Par_Prot, b.Blink_Prot, b.OBD1_Prot, b.OBD2_Prot, b.ECU_Par, b.ECU_Blink, b.ECU_OBD, b.NON_EU))
+                             .Where(b => b.xxxNr == gearbox.ID)
+                             .Select(b => new VehicleEquipment(b.xxxNr, b.xxxxNr, b.xxxx, b.xxxx_descr_ID, b.Par_Prot, b.Blink_Prot, b.OBD1_Prot, b.OBD2_Prot, b.ECU_Par, b.ECU_Blink, b.ECU_OBD, b.NON_EU))
                              .Distinct()
                              .ToList();
 

@@ -64,7 +64,7 @@ namespace MelbeBex.Common.External.VehicleSelection {
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniquePKTXX() {
 
             var subtable = customMmod
-                .GroupBy(m => new { ID = m.GearboxNr, Field = m.GearboxPacket })
+                .GroupBy(m => new { ID = m.xxNr, Field = m.Pkt_xx })
                 .Select(g => new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.ID, Field = g.Key.Field.ToString() });
 
             var query1 = subtable.GroupBy(s => new { s.ID })
@@ -81,7 +81,7 @@ namespace MelbeBex.Common.External.VehicleSelection {
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniquePKTXXD() {
 
             var subtable = customMmod
-                .GroupBy(m => new { ID = m.GearboxNr, Field = m.GearboxPacketDescription })
+                .GroupBy(m => new { ID = m.xxNr, Field = m.Pkt_xxd })
                 .Select(g => new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.ID, Field = g.Key.Field.ToString() });
 
             var query1 = subtable.GroupBy(s => new { s.ID })
@@ -98,7 +98,7 @@ namespace MelbeBex.Common.External.VehicleSelection {
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniqueXXDescriptionID() {
 
             var subtable = customMmod
-                .GroupBy(m => new { ID = m.GearboxNr, Field = m.xx_descr_ID })
+                .GroupBy(m => new { ID = m.xxNr, Field = m.xx_descr_ID })
                 .Select(g => new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.ID, Field = g.Key.Field.ToString() });
 
             var query1 = subtable.GroupBy(s => new { s.ID })
@@ -115,7 +115,7 @@ namespace MelbeBex.Common.External.VehicleSelection {
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniqueXXDescription() {
 
             var subtable = customMmod
-                .GroupBy(m => new { ID = m.GearboxNr, Field = m.Gearbox })
+                .GroupBy(m => new { ID = m.xxNr, Field = m.xx })
                 .Select(g => new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.ID, Field = g.Key.Field.ToString() });
 
             var query1 = subtable.GroupBy(s => new { s.ID })

@@ -16,12 +16,12 @@ namespace MelbeBex.Common.External.VehicleSelection
         #region Custom Mmod/Mmdd quality checks
 
         /// <summary>
-		/// Searches for each SubsystemNr in the "Custom" section that has more than one distinct xxx_descr_ID value and returns it (with its applicable attributes) in a list.
+		/// Searches for each xxxNr in the "Custom" section that has more than one distinct xxx_descr_ID value and returns it (with its applicable attributes) in a list.
 		/// </summary>
         /// <returns>SubsystemNr as primary key value.</returns>
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniqueXXXDescriptionID()
         {
-            var subtable =  customMmod.GroupBy(m => new {TriplePointNumber = m.SubsystemNr, FieldValue = m.xxx_descr_ID}
+            var subtable =  customMmod.GroupBy(m => new {TriplePointNumber = m.xxxNr, FieldValue = m.xxx_descr_ID}
                                                      )
                                                      .Select(g =>
                                                 new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.TriplePointNumber, Field = g.Key.FieldValue.ToString()}
@@ -34,12 +34,12 @@ namespace MelbeBex.Common.External.VehicleSelection
         }
 
         /// <summary>
-        /// Searches for each SubsystemNr in the "Custom" section that has more than one distinct xxx value and returns it (with its applicable attributes) in a list.
+        /// Searches for each xxxNr in the "Custom" section that has more than one distinct xxx value and returns it (with its applicable attributes) in a list.
         /// </summary>
         /// <returns>SubsystemNr as primary key value.</returns>
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniqueXXXDescription()
         {
-            var subtable =  customMmod.GroupBy(m => new { TriplePointNumber = m.SubsystemNr, TripleValue = m.Subsystem }
+            var subtable =  customMmod.GroupBy(m => new { TriplePointNumber = m.xxxNr, TripleValue = m.xxx }
                                                      )
                                                      .Select(g =>
                                                 new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.TriplePointNumber, Field = g.Key.TripleValue.ToString() }

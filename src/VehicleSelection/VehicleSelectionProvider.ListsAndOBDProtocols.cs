@@ -32,8 +32,8 @@ namespace MelbeBex.Common.External.VehicleSelection
             if ((this.customMmod != null) && (this.customMmod.Count > 0))
             {
                 return this.customMmod.
-                    Where(t => { return t.GearboxNr == id; }).
-                    Select(t => { return new VehicleSystem(t.xNr, t.GearboxNr, t.Gearbox, t.xx_descr_ID, t.GearboxPacket, t.GearboxPacketDescription); }).
+                    Where(t => { return t.xxNr == id; }).
+                    Select(t => { return new VehicleSystem(t.xNr, t.xxNr, t.xx, t.xx_descr_ID, t.Pkt_xx, t.Pkt_xxd); }).
                     FirstOrDefault();
             }
 
@@ -70,8 +70,8 @@ namespace MelbeBex.Common.External.VehicleSelection
             if ((this.customMmod != null) && (this.customMmod.Count > 0))
             {
                 return this.customMmod.
-                    Where(t => { return t.SubsystemNr == id; }).
-                    Select(t => { return new VehicleGearbox(t.GearboxNr, t.SubsystemNr, t.Subsystem, t.xxx_descr_ID); }).
+                    Where(t => { return t.xxxNr == id; }).
+                    Select(t => { return new VehicleGearbox(t.xxNr, t.xxxNr, t.xxx, t.xxx_descr_ID); }).
                     FirstOrDefault();
             }
 
@@ -109,7 +109,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             {
                 return this.customMmod.
                     Where(t => { return t.xxxxNr == xxxxNr; }).
-                    Select(t => { return new VehicleEquipment(t.SubsystemNr, t.xxxxNr, t.Product, t.xxxx_descr_ID, t.Par_Prot, t.Blink_Prot, t.OBD1_Prot, t.OBD2_Prot, t.ECU_Par, t.ECU_Blink, t.ECU_OBD, t.NON_EU); }).
+                    Select(t => { return new VehicleEquipment(t.xxxNr, t.xxxxNr, t.xxxx, t.xxxx_descr_ID, t.Par_Prot, t.Blink_Prot, t.OBD1_Prot, t.OBD2_Prot, t.ECU_Par, t.ECU_Blink, t.ECU_OBD, t.NON_EU); }).
                     FirstOrDefault();
             }
 
@@ -629,7 +629,7 @@ namespace MelbeBex.Common.External.VehicleSelection
                         return  t.xxxxNr.StartsWith(carpart.GetID())
                                 && !string.IsNullOrEmpty(t.OBD1_Prot)
                                 && (string.IsNullOrEmpty(ecu_obd) || t.ECU_OBD == ecu_obd); }).
-                    Select(t => { return new VehicleEquipment(t.SubsystemNr,t.xxxxNr,t.Product,t.xxxx_descr_ID,t.Par_Prot,t.Blink_Prot,t.OBD1_Prot,t.OBD2_Prot,t.ECU_Par,t.ECU_Blink,t.ECU_OBD); }).
+                    Select(t => { return new VehicleEquipment(t.xxxNr,t.xxxxNr,t.xxxx,t.xxxx_descr_ID,t.Par_Prot,t.Blink_Prot,t.OBD1_Prot,t.OBD2_Prot,t.ECU_Par,t.ECU_Blink,t.ECU_OBD); }).
                     ToList();
             }
 

@@ -27,16 +27,16 @@ namespace MelbeBex.Common.External.VehicleSelection
             public int x_descr_ID { get; set; }
             public string Pkt_x { get; set; }
             public string Volym { get; set; }
-            public string GearboxNr { get; set; }
-            public string Gearbox { get; set; }
+            public string xxNr { get; set; }
+            public string xx { get; set; }
             public int xx_descr_ID { get; set; }
-            public string GearboxPacket { get; set; }
-            public string GearboxPacketDescription { get; set; }
-            public string SubsystemNr { get; set; }
-            public string Subsystem { get; set; }
+            public string Pkt_xx { get; set; }
+            public string Pkt_xxd { get; set; }
+            public string xxxNr { get; set; }
+            public string xxx { get; set; }
             public int xxx_descr_ID { get; set; }
             public string xxxxNr { get; set; }
-            public string Product { get; set; }
+            public string xxxx { get; set; }
             public int xxxx_descr_ID { get; set; }
             public string Par_Prot { get; set; }
             public string Blink_Prot { get; set; }
@@ -126,8 +126,8 @@ namespace MelbeBex.Common.External.VehicleSelection
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniqueXXXX()
         {
             var subtable = from m in customMmod
-                           group m by new { m.xxxxNr, m.Product } into g
-                           select new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.xxxxNr, Field = g.Key.Product.ToString() };
+                           group m by new { m.xxxxNr, m.xxxx } into g
+                           select new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.xxxxNr, Field = g.Key.xxxx.ToString() };
 
             return (from s in subtable
                    group s by new { s.ID } into g2
