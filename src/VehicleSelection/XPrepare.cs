@@ -131,11 +131,11 @@ namespace MelbeBex.Common.External.VehicleSelection
 				list.Add("DROP TABLE Xxxxxxx_Trucks");
 				list.Add("DROP TABLE Xxxxxxxx_Trucks");
 			}
-			foreach (string text in list)
+			foreach (string dropCommand in list)
 			{
 				try
 				{
-					xCommand.CommandText = text;
+					xCommand.CommandText = dropCommand;
 					xCommand.ExecuteNonQuery();
 				}
 				catch
@@ -153,11 +153,11 @@ namespace MelbeBex.Common.External.VehicleSelection
 			List<string> list = new List<string>() ;
 			list.Add("ALTER TABLE Xxxxxxxx_Trucks DROP COLUMN NON_EU");
 			list.Add("ALTER TABLE Xxxxxxxx_Cars DROP COLUMN NON_EU");
-			foreach (string text in list)
+			foreach (string dropCommand in list)
 			{
 				try
 				{
-					xCommand.CommandText = text;
+					xCommand.CommandText = dropCommand;
 					xCommand.ExecuteNonQuery();
 				}
 				catch
@@ -266,7 +266,7 @@ namespace MelbeBex.Common.External.VehicleSelection
 
 		private void RemoveExclusiveCDPPlusXNr()
 		{
-			if (!exclusiveTableExists())
+			if (!ExclusiveTableExists())
 			{
 				return;
 			}
@@ -279,21 +279,21 @@ namespace MelbeBex.Common.External.VehicleSelection
 					list.Add(dbDataReader.GetString(0));
 				}
 			}
-			foreach (string rno in list)
+			foreach (string id in list)
 			{
-				string text = GetTableName(rno);
-				string text2 = Enum.GetName(typeof(ColumnNames), rno.Length / 2);
-				xCommand.CommandText = string.Format("DELETE FROM {0} WHERE {1}=@nr", (object)text, (object)text2);
+				string tableName = GetTableName(id);
+				string columnName = Enum.GetName(typeof(ColumnNames), id.Length / 2);
+				xCommand.CommandText = string.Format("DELETE FROM {0} WHERE {1}=@nr", tableName, columnName);
 				DbParameter parameter = xCommand.CreateParameter();
 				parameter.ParameterName = "@nr";
-				parameter.Value = rno;
+				parameter.Value = id;
 				xCommand.Parameters.Add(parameter);
 				xCommand.ExecuteNonQuery();
 				xCommand.Parameters.Clear();
 			}
 		}
 
-		private bool exclusiveTableExists()
+		private bool ExclusiveTableExists()
 		{
 			xCommand.CommandText = "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'ExclusiveCDPPlusXNr'";
 			return (int)xCommand.ExecuteScalar() > 0;
@@ -326,8 +326,7 @@ namespace MelbeBex.Common.External.VehicleSelection
 
 		private void FilterCDPPro()
 		{
-			string text = "DELETE FROM " + Xxxxxxxx + " WHERE ( LEN(Par_Prot)>0 AND LEN(Blink_Prot)=0 AND LEN(OBD1_Prot)=0)";
-			xCommand.CommandText = text;
+			xCommand.CommandText = "DELETE FROM " + Xxxxxxxx + " WHERE ( LEN(Par_Prot)>0 AND LEN(Blink_Prot)=0 AND LEN(OBD1_Prot)=0)";
 			xCommand.ExecuteNonQuery();
 			xCommand.CommandText = "UPDATE " + Xxxxxxxx + " SET Par_Prot = ''";
 			xCommand.ExecuteNonQuery();
@@ -339,22 +338,19 @@ namespace MelbeBex.Common.External.VehicleSelection
 
 		private void FilterNonEU()
 		{
-			string text = "DELETE FROM " + Xxxxxxxx + " WHERE (LEN(NON_EU) > 0)";
-			xCommand.CommandText = text;
+			xCommand.CommandText = "DELETE FROM " + Xxxxxxxx + " WHERE (LEN(NON_EU) > 0)";
 			xCommand.ExecuteNonQuery();
 		}
 
 		private void FilterNorthAmerica()
 		{
-			string text = "DELETE FROM " + X + " WHERE MaerkeNr='11'";
-			xCommand.CommandText = text;
+			xCommand.CommandText = "DELETE FROM " + X + " WHERE MaerkeNr='11'";
 			xCommand.ExecuteNonQuery();
 		}
 		
 		private void FilterOnlyGWM_Brand()
 		{
-			string text = "DELETE FROM " + X + " WHERE MaerkeNr NOT IN (64)";
-			xCommand.CommandText = text;
+			xCommand.CommandText = "DELETE FROM " + X + " WHERE MaerkeNr NOT IN (64)";
 
 			try
 			{
@@ -384,8 +380,7 @@ namespace MelbeBex.Common.External.VehicleSelection
 				resource = resource.Replace("#X3#", Xxx);
 				resource = resource.Replace("#X2#", Xx);
 				resource = resource.Replace("#X1#", X);
-				string[] array = resource.Split(new[] {';'}, StringSplitOptions.RemoveEmptyEntries);
-				foreach (string sqlCommand in array)
+				foreach (string sqlCommand in resource.Split(new[] {';'}, StringSplitOptions.RemoveEmptyEntries))
 				{
 					xCommand.CommandText = sqlCommand.Trim();
 					if (xCommand.CommandText.Length > 0)
