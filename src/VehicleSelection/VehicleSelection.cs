@@ -20,15 +20,15 @@ namespace MelbeBex.Common.External.VehicleSelection
         {
             if (fullPath.Length > 1)
             {
-                VehicleSelectionProvider tvsp = VehicleSelectionProvider.GetInstance();
-                this.VehicleBrand = tvsp.GetBrandFromID(fullPath.Substring(0, 2));
-                if (fullPath.Length >= 4) { this.VehicleModel = tvsp.GetModelFromID(fullPath.Substring(0, 4)); }
-                if (fullPath.Length >= 6) { this.VehicleYear = tvsp.GetYearFromID(fullPath.Substring(0, 6)); }
-                if (fullPath.Length >= 8) { this.VehicleSystemType = tvsp.GetSystemTypeFromID(fullPath.Substring(0, 8)); }
-                if (fullPath.Length >= 10) { this.VehicleEngine = tvsp.GetEngineFromID(fullPath.Substring(0, 10)); }
-                if (fullPath.Length >= 12) { this.VehicleSystem = tvsp.GetSystemFromID(fullPath.Substring(0, 12)); }
-                if (fullPath.Length >= 14) { this.VehicleGearbox = tvsp.GetGearboxFromID(fullPath.Substring(0, 14)); }
-                this.VehicleEquipment = tvsp.GetEquipmentFromID(fullPath);
+                VehicleSelectionProvider provider = VehicleSelectionProvider.GetInstance();
+                this.VehicleBrand = provider.GetBrandFromID(fullPath.Substring(0, VehicleBrand.MaxIDLength));
+                if (fullPath.Length >= VehicleModel.MaxIDLength) { this.VehicleModel = provider.GetModelFromID(fullPath.Substring(0, VehicleModel.MaxIDLength)); }
+                if (fullPath.Length >= VehicleYear.MaxIDLength) { this.VehicleYear = provider.GetYearFromID(fullPath.Substring(0, VehicleYear.MaxIDLength)); }
+                if (fullPath.Length >= VehicleSystemType.MaxIDLength) { this.VehicleSystemType = provider.GetSystemTypeFromID(fullPath.Substring(0, VehicleSystemType.MaxIDLength)); }
+                if (fullPath.Length >= VehicleEngine.MaxIDLength) { this.VehicleEngine = provider.GetEngineFromID(fullPath.Substring(0, VehicleEngine.MaxIDLength)); }
+                if (fullPath.Length >= VehicleSystem.MaxIDLength) { this.VehicleSystem = provider.GetSystemFromID(fullPath.Substring(0, VehicleSystem.MaxIDLength)); }
+                if (fullPath.Length >= VehicleGearbox.MaxIDLength) { this.VehicleGearbox = provider.GetGearboxFromID(fullPath.Substring(0, VehicleGearbox.MaxIDLength)); }
+                this.VehicleEquipment = provider.GetEquipmentFromID(fullPath);
             }
         }
 
