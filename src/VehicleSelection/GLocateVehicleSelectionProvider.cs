@@ -106,20 +106,20 @@ namespace MelbeBex.Common.External.VehicleSelection
             using (var gLocateDb = new SqlCeConnection(ConnectionString))
             {
                 gLocateDb.Open();
-                using (var selectModelsCommand = gLocateDb.CreateCommand())
+                using (var selectBrandsCommand = gLocateDb.CreateCommand())
                 {
-                    selectModelsCommand.CommandText = query;
+                    selectBrandsCommand.CommandText = query;
                     if (sqlCeParams != null && sqlCeParams.Length > 0)
                     {
-                        selectModelsCommand.Parameters.AddRange(sqlCeParams);
+                        selectBrandsCommand.Parameters.AddRange(sqlCeParams);
                     }
-                    using (var dataReader = selectModelsCommand.ExecuteReader())
+                    using (var dataReader = selectBrandsCommand.ExecuteReader())
                     {
                         while (dataReader.Read())
                         {
                             string brandNr = dataReader.GetString(0);
                             string brandText = dataReader.IsDBNull(1) ? string.Empty : dataReader.GetString(1);
-                            list.Add(new GLocateBrand(dataReader.GetString(0), brandText));
+                            list.Add(new GLocateBrand(brandNr, brandText));
                         }
                     }
                 }
@@ -178,14 +178,14 @@ namespace MelbeBex.Common.External.VehicleSelection
             using (var gLocateDb = new SqlCeConnection(ConnectionString))
             {
                 gLocateDb.Open();
-                using (var selectModelsCommand = gLocateDb.CreateCommand())
+                using (var selectYearsCommand = gLocateDb.CreateCommand())
                 {
-                    selectModelsCommand.CommandText = query;
+                    selectYearsCommand.CommandText = query;
                     if (sqlCeParams != null && sqlCeParams.Length > 0)
                     {
-                        selectModelsCommand.Parameters.AddRange(sqlCeParams);
+                        selectYearsCommand.Parameters.AddRange(sqlCeParams);
                     }
-                    using (var dataReader = selectModelsCommand.ExecuteReader())
+                    using (var dataReader = selectYearsCommand.ExecuteReader())
                     {
                         while (dataReader.Read())
                         {

@@ -97,8 +97,8 @@ namespace MelbeBex.Common.External.VehicleSelection
                 }
             }
 
-            string FourDigit = _SysTypNr.Substring(_SysTypNr.Length - 2);
-            IsEngine = FourDigit == "01" || FourDigit == "02" || FourDigit == "03" || FourDigit == "04";
+            string systyp = _SysTypNr.Substring(_SysTypNr.Length - 2);
+            IsEngine = systyp == "01" || systyp == "02" || systyp == "03" || systyp == "04";
             IsEngine &= _Volym.Length > 0;
 
             IsNew = VehicleSelectionProvider.Instance.IsNew(this);

@@ -570,9 +570,9 @@ namespace MelbeBex.Common.External.VehicleSelection
                         }
 
                         string yearDescr = reader[3].ToString();
-                        int dayDescr = 0;
-                        int.TryParse(yearDescr, out dayDescr);
-                        year = new VehicleYear(reader.GetString(0), reader.GetString(1), reader.GetString(2), dayDescr);
+                        int yrDescr = 0;
+                        int.TryParse(yearDescr, out yrDescr);
+                        year = new VehicleYear(reader.GetString(0), reader.GetString(1), reader.GetString(2), yrDescr);
                     }
                 }
 
@@ -609,9 +609,9 @@ namespace MelbeBex.Common.External.VehicleSelection
                         }
 
                         string yearDescr = reader[3].ToString();
-                        int dayDescr = 0;
-                        int.TryParse(yearDescr, out dayDescr);
-                        year = new VehicleYear(reader.GetString(0), reader.GetString(1), reader.GetString(2), dayDescr);
+                        int yrDescr = 0;
+                        int.TryParse(yearDescr, out yrDescr);
+                        year = new VehicleYear(reader.GetString(0), reader.GetString(1), reader.GetString(2), yrDescr);
                     }
                 }
 

@@ -110,10 +110,10 @@ namespace MelbeBex.Common.External.VehicleSelection
         /// <returns>xxxxNr as primary key value.</returns>
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniqueECUPar()
         {
-            var subtable =  customMmod.GroupBy(m => new { Key = m.xxxxNr, EcuParam = m.ECU_Par }
+            var subtable =  customMmod.GroupBy(m => new { QuadPointNumber = m.xxxxNr, EcuParam = m.ECU_Par }
                                                      )
                                                      .Select(g =>
-                                                new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.Key, Field = g.Key.EcuParam.ToString() }
+                                                new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.QuadPointNumber, Field = g.Key.EcuParam.ToString() }
                                                 );
             return subtable.GroupBy(s => new {ID = s.ID}).Where(g2 => g2.Count() > 1)
                                 .Select(g2 => new ResultOfUniquenessCheck {FieldName = "ECU_Par", NumRows = g2.Count(), ID = g2.Key.ID,
@@ -128,10 +128,10 @@ namespace MelbeBex.Common.External.VehicleSelection
         /// <returns>xxxxNr as primary key value.</returns>
         public List<ResultOfUniquenessCheck> ValidateCustomMmod_UniqueOBD1Prot()
         {
-            var subtable =  customMmod.GroupBy(m => new { Key = m.xxxxNr, FieldValue = m.OBD1_Prot }
+            var subtable =  customMmod.GroupBy(m => new { QuadPointNumber = m.xxxxNr, FieldValue = m.OBD1_Prot }
                                                      )
                                                      .Select(g =>
-                                                new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.Key, Field = g.Key.FieldValue.ToString() }
+                                                new ResultOfUniquenessCheck.Locations { Num = g.Count(), ID = g.Key.QuadPointNumber, Field = g.Key.FieldValue.ToString() }
                                                 );
             return subtable.GroupBy(s => new {ID = s.ID}).Where(g2 => g2.Count() > 1)
                                 .Select(g2 => new ResultOfUniquenessCheck {FieldName = "OBD1_Prot", NumRows = g2.Count(), ID = g2.Key.ID,

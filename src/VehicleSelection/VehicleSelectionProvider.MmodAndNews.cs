@@ -254,19 +254,19 @@ namespace MelbeBex.Common.External.VehicleSelection
                 }
             }
         }
-        public List<VehicleEngine> GetEnginesOnModelWithNames(string p, List<string> list)
+        public List<VehicleEngine> GetEnginesOnModelWithNames(string modelID, List<string> names)
         {
             lock (dbLock)
             {
                 List<VehicleEngine> Engines = new List<VehicleEngine>();
                 xCommand.Parameters.Clear();
-                AddParameter("@p", p + "%");
+                AddParameter("@p", modelID + "%");
                 string sql = "select SysTypNr, xNr, x, x_descr_ID, PKT_x, Volym from " + this.EngineTableName + " WHERE xNr like @p and ( x like ";
-                for (int i = 0; i < list.Count; i++)
+                for (int i = 0; i < names.Count; i++)
                 {
                     sql += "@x" + i;
-                    AddParameter("@x" + i, "%" + list[i] + "%");
-                    if (i < list.Count - 1)
+                    AddParameter("@x" + i, "%" + names[i] + "%");
+                    if (i < names.Count - 1)
                     {
                         sql += " or x like ";
                     }
