@@ -521,11 +521,11 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.CheckIfXTablesAreSetOtherwiseThrowInvalidOperationException();
 
             string protType = Enum.GetName(typeof(VehicleSelectionProtocolType), protocolType);
-            List<string> l = new List<string>();
+            List<string> lines = new List<string>();
 
             if ((this.customMmod != null) && (this.customMmod.Count>0))
             {
-                l = customMmod.
+                lines = customMmod.
                     Where(u => { return u.GetType().GetProperty(protType).GetValue(u, null).ToString() != string.Empty; }).
                     Distinct().
                     Select(v => { return v.xxxxNr + ";" + v.GetType().GetProperty(protType).GetValue(v, null).ToString(); }).
@@ -542,11 +542,11 @@ namespace MelbeBex.Common.External.VehicleSelection
                     {
                         String idtadres = protocoladres.Split(' ')[2];
                         var templ = item.xxxxNr + ";" + item.GetType().GetProperty(protType).GetValue(item, null).ToString();
-                        if (!l.Contains(templ + ";" + idtadres))
-                            l.Add(templ + ";" + idtadres);
+                        if (!lines.Contains(templ + ";" + idtadres))
+                            lines.Add(templ + ";" + idtadres);
                     }
                 }
-                return l;
+                return lines;
             }
 
             lock (dbLock)
@@ -563,21 +563,21 @@ namespace MelbeBex.Common.External.VehicleSelection
                         var temp = systemid + ";" + protocol;
                         if (protocol.StartsWith("8"))
                         {
-                            l.Add(temp); //add the original "draget obd1 protocol"
+                            lines.Add(temp); //add the original "draget obd1 protocol"
                             List<String> protocols = new List<string>(MelbeBex.Common.Protocol.ProtocolProvider.GetInstance().
                                     GetOBDProtocolData(protocol).Split('\n')); //Get PCM protocol data and fetches all "protocol lines"
                             foreach (string protocoladres in protocols.FindAll(s => { return s.StartsWith("IDT", StringComparison.OrdinalIgnoreCase); })) //find all IDT or Idt in the protocol data
                             {
                                 String idtadres = protocoladres.Split(' ')[2]; //fetch the protocol address
-                                if (!l.Contains(temp + ";" + idtadres))
-                                    l.Add(temp + ";" + idtadres); //add a new line <mmodnr>;<80_2_97_33>;<ID007D> if the id has not already been added to the linelist
+                                if (!lines.Contains(temp + ";" + idtadres))
+                                    lines.Add(temp + ";" + idtadres); //add a new line <mmodnr>;<80_2_97_33>;<ID007D> if the id has not already been added to the linelist
                             }
                             continue;
                         }
-                        l.Add(temp);
+                        lines.Add(temp);
                     }
                 }
-                return l;
+                return lines;
             }
         }
 
