@@ -118,22 +118,21 @@ namespace MelbeBex.Common.External.VehicleSelection
 
             lock (dbLock)
             {
-                List<VehicleSystemType> systemType = new List<VehicleSystemType>();
-                string aarNr = year.AarNr;
+                List<VehicleSystemType> systemTypes = new List<VehicleSystemType>();
 
-                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_ALL_SYSTEM_BY_YEAR_FORM_MMOD, SystemTypeTableName, EscapeSqlValue(aarNr));
+                xCommand.CommandText = string.Format(CultureInfo.InvariantCulture, SQL_SELECT_ALL_SYSTEM_BY_YEAR_FORM_MMOD, SystemTypeTableName, EscapeSqlValue(year.AarNr));
 
                 using (DbDataReader reader = xCommand.ExecuteReader())
                 {
                     while (reader.Read())
                     {
-                        systemType.Add(new VehicleSystemType(reader.GetString(0), reader.GetString(1), reader.GetString(2)));
+                        systemTypes.Add(new VehicleSystemType(reader.GetString(0), reader.GetString(1), reader.GetString(2)));
                     }
                 }
 
-                systemType.Sort();
+                systemTypes.Sort();
 
-                return systemType;
+                return systemTypes;
             }
         }
 

@@ -261,9 +261,7 @@ namespace MelbeBex.Common.External.VehicleSelection
         {
             if (accessMode) return true;
 
-            bool retVal = false;
-
-            retVal = DbConnectionProvider.CreateSqlCEDatabase<SqlCeEngine>(pathToFile,
+            bool retVal = DbConnectionProvider.CreateSqlCEDatabase<SqlCeEngine>(pathToFile,
                 "<database-password>");
             
             Console.WriteLine("Database created at {0}:{1}", this.pathToFile, retVal);
