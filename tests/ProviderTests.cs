@@ -42,6 +42,24 @@ namespace MelbeBex.Tests
         }
 
         [Fact]
+        public void ScanSystemTypesAndAllowedEnginesSortFirstAndGenericOBDEnginesLast()
+        {
+            CreateAndOpen();
+
+            List<VehicleSystemType> systemTypes = new List<VehicleSystemType> { new VehicleSystemType("170113", "17011314", "14"), new VehicleSystemType("170112", "17011201", "01"), new VehicleSystemType("170112", "17011214", "14") };
+            systemTypes.Sort();
+            Assert.Equal(new[] { "17011214", "17011314", "17011201" }, systemTypes.Select(s => s.ID));
+            Assert.Equal(0, systemTypes[0].CompareTo(systemTypes[0]));
+
+            Func<string, bool, bool, VehicleEngine> engine = (id, generic, allowed) => new VehicleEngine("17011201", id, id, generic ? 73862 : 0, "", "") { IsAllowed = allowed };
+            List<VehicleEngine> engines = new List<VehicleEngine> { engine("A", true, false), engine("B", false, false), engine("C", true, true), engine("D", false, true), engine("E", true, true) };
+            engines.Sort();
+            Assert.Equal(new[] { "D", "C", "E", "B", "A" }, engines.Select(e => e.ID));
+            Assert.Equal(0, engines[1].CompareTo(engines[1]));
+            Assert.Equal(-1, engines[3].CompareTo(engines[4]));
+        }
+
+        [Fact]
         public void PartsAreFoundByIdAndByName()
         {
             VehicleSelectionProvider provider = CreateAndOpen();
@@ -65,6 +83,7 @@ namespace MelbeBex.Tests
             VehicleSystemType systemType = provider.GetSystemTypeFromID("17011201");
             Assert.Equal("1701120102", provider.GetEngineFromName("Engine 1701120102", systemType).ID);
             Assert.Equal(new[] { "1701120102" }, provider.GetEnginesOnModelWithNames("1701", new List<string> { "0102", "nothing" }).Select(e => e.ID));
+            Assert.Empty(provider.GetEnginesOnModelWithNames("1701", new List<string>()));
         }
 
         [Fact]

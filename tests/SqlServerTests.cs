@@ -40,12 +40,13 @@ namespace MelbeBex.Tests
         [Fact]
         public void ProviderAnswersFromAnXDatabaseOnSqlServer()
         {
-            string path = Path.Combine(this.dataFolder, "XCars");
+            string path = Path.Combine(this.dataFolder, "XCars.sdf");
             XDatabase.Create(path,
                 XDatabase.Equipment("1701120101010101", "80_2_97_33"),
                 XDatabase.Equipment("1701120101010102"),
                 XDatabase.Equipment("1701121401010101")).CloseConnectionToDB(true);
             DbConnectionProvider.SetNewPasswordOnXDatabase<SqlCeEngine>(path, string.Empty);
+            File.Move(path, Path.Combine(this.dataFolder, "XCars"));
 
             VehicleSelectionProvider provider = VehicleSelectionProvider.GetInstance();
             provider.SetupSQLServerEdition("Data Source=" + this.dataSource + ";Initial Catalog=XCars;User ID=sa;Password=any");

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.OleDb;
@@ -82,6 +83,21 @@ namespace MelbeBex.Tests
         }
 
         [Fact]
+        public void APathWithoutTheExtensionIsCreatedAsAnSdfFile()
+        {
+            string path = XDatabase.NewPath(string.Empty);
+            foreach (Action<XDBCreator> create in new Action<XDBCreator>[] { c => c.CreatePocketPCTables(path, "ppc"), c => c.CreateTrucksTables(path, "1.12.13"), c => c.CreateADP186Tables(path, "1.12.13"), c => c.CreateCarsTables(path, "1.12.13") })
+            {
+                XDBCreator creator = new XDBCreator(XDatabase.Password);
+                create(creator);
+                creator.CloseConnectionToDB(true);
+            }
+
+            Assert.False(System.IO.File.Exists(path));
+            Assert.Empty(XDatabase.Open(path + ".sdf", VehicleSelectionProvider.XTableNames.X_Cars).GetAllBrands());
+        }
+
+        [Fact]
         public void PocketPCTablesAreMadeUnderTheirOwnPassword()
         {
             string path = XDatabase.NewPath();
@@ -103,7 +119,7 @@ namespace MelbeBex.Tests
             creator.SetAccessMode(path);
             creator.CreateCarsTables(path, "1.13.0");
             creator.InsertVehicleBrands(new List<VehicleBrand> { new VehicleBrand("04", "Citroen"), new VehicleBrand("17", "Volks'wagen"), new VehicleBrand("17", "VW") });
-            creator.InsertVehicleEquipments(new List<VehicleEquipment> { XDatabase.Equipment("1701120101010101", "12_1") });
+            creator.InsertVehicleEquipments(new List<VehicleEquipment> { XDatabase.Equipment("1701120101010101", "12_1", nonEu: "1") });
             creator.CloseConnectionToDB(true);
 
             Assert.True(creator.AccessMode);
@@ -122,6 +138,8 @@ namespace MelbeBex.Tests
                 }
                 command.CommandText = "SELECT OBD1_Prot FROM Xxxxxxxx_Cars";
                 Assert.Equal("12_1", command.ExecuteScalar());
+                command.CommandText = "SELECT NON_EU FROM Xxxxxxxx_Cars";
+                Assert.Equal("1", command.ExecuteScalar());
             }
         }
 

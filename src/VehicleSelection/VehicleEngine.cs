@@ -188,13 +188,13 @@ namespace MelbeBex.Common.External.VehicleSelection
             VehicleEngine e = obj as VehicleEngine;
 
             // Move generic OBD engine into the end of the list.
-            if (IsGenericOBD && e.IsAllowed) return 1;
+            if (IsGenericOBD && !e.IsGenericOBD && e.IsAllowed) return 1;
 
             if (IsGenericOBD && !e.IsAllowed && IsAllowed) return -1;
-            if (IsGenericOBD && !IsAllowed && !e.IsAllowed) return 1;
+            if (IsGenericOBD && !e.IsGenericOBD && !IsAllowed && !e.IsAllowed) return 1;
 
-            if (e.IsGenericOBD && IsAllowed) return -1;
-            if (e.IsGenericOBD && !IsAllowed) return 1;
+            if (e.IsGenericOBD && !IsGenericOBD && IsAllowed) return -1;
+            if (e.IsGenericOBD && !IsGenericOBD && !IsAllowed) return e.IsAllowed ? 1 : -1;
 
             // Move allowed engines to the beginning of the list.
             if (IsAllowed && !e.IsAllowed) return -1;

@@ -169,7 +169,7 @@ namespace MelbeBex.Common.External.VehicleSelection
         /// <returns></returns>
         public override string GetSQLInsertCommand(string tableName)
         {
-            return "INSERT INTO " + tableName + " VALUES ('" + EscapeSql(GroupNumber) + "','" + EscapeSql(EquipmentNumber) + "','" + EscapeSql(EquipmentName) + "'," + xxxx_descr_ID + ",'" + EscapeSql(Par_Prot) + "','" + EscapeSql(Blink_Prot) + "','" + EscapeSql(OBD1_Prot) + "','" + EscapeSql(System_Id) + "','" + EscapeSql(System_Id_2) + "','" + EscapeSql(OBD2_Prot) + "','" + EscapeSql(ECU_Par) + "','" + EscapeSql(ECU_Blink) + "','" + EscapeSql(ECU_OBD) + "','')";
+            return "INSERT INTO " + tableName + " VALUES ('" + EscapeSql(GroupNumber) + "','" + EscapeSql(EquipmentNumber) + "','" + EscapeSql(EquipmentName) + "'," + xxxx_descr_ID + ",'" + EscapeSql(Par_Prot) + "','" + EscapeSql(Blink_Prot) + "','" + EscapeSql(OBD1_Prot) + "','" + EscapeSql(System_Id) + "','" + EscapeSql(System_Id_2) + "','" + EscapeSql(OBD2_Prot) + "','" + EscapeSql(ECU_Par) + "','" + EscapeSql(ECU_Blink) + "','" + EscapeSql(ECU_OBD) + "','" + EscapeSql(NON_EU) + "')";
         }
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace MelbeBex.Common.External.VehicleSelection
         public string ToStringFromYear()
         {
             string s = this.ToStringFromSystemType();
-            if (IncludeSystemTypeInToStrings) return this.VehicleSystemType.ToShortString() + " - " + s;
+            if (this.VehicleSystemType != null && IncludeSystemTypeInToStrings) return this.VehicleSystemType.ToShortString() + " - " + s;
             return s;
         }
 
@@ -188,18 +188,20 @@ namespace MelbeBex.Common.External.VehicleSelection
 
             if (this.VehicleGearbox != null && this.VehicleGearbox.Text.Length > 0)
             {
+                if (retString.Length > 0) retString += " - ";
                 if (shortStrings)
-                    retString += " - " + this.VehicleGearbox.ToShortString();
+                    retString += this.VehicleGearbox.ToShortString();
                 else
-                    retString += " - " + this.VehicleGearbox.Text;
+                    retString += this.VehicleGearbox.Text;
             }
 
             if (this.VehicleEquipment != null && this.VehicleEquipment.Text.Length > 0)
             {
+                if (retString.Length > 0) retString += " - ";
                 if (shortStrings)
-                    retString += " - " + this.VehicleEquipment.ToShortString();
+                    retString += this.VehicleEquipment.ToShortString();
                 else
-                    retString += " - " + this.VehicleEquipment.Text;
+                    retString += this.VehicleEquipment.Text;
             }
 
             return retString;

@@ -259,6 +259,7 @@ namespace MelbeBex.Common.External.VehicleSelection
             lock (dbLock)
             {
                 List<VehicleEngine> Engines = new List<VehicleEngine>();
+                if (names.Count == 0) return Engines;
                 xCommand.Parameters.Clear();
                 AddParameter("@p", modelID + "%");
                 string sql = "select SysTypNr, xNr, x, x_descr_ID, PKT_x, Volym from " + this.EngineTableName + " WHERE xNr like @p and ( x like ";

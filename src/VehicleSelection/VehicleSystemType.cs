@@ -91,8 +91,8 @@ namespace MelbeBex.Common.External.VehicleSelection
         public override int CompareTo(object obj)
         {
             VehicleSystemType vst = obj as VehicleSystemType;
-            if (this.IsScanSystemType) return -1;
-            else if (vst.IsScanSystemType) return 1;
+            if (this.IsScanSystemType && !vst.IsScanSystemType) return -1;
+            else if (vst.IsScanSystemType && !this.IsScanSystemType) return 1;
             return this.SystypNr.CompareTo(vst.SystypNr);
         }
 

@@ -91,6 +91,8 @@ namespace MelbeBex.Common.External.VehicleSelection
         /// </summary>
         public void CreateADP186Tables(string outpath, string version, string appendix)
         {
+            if (!outpath.EndsWith(".sdf")) outpath += ".sdf";
+
             this.pathToFile = outpath;
             this.version = version;
 
@@ -103,8 +105,6 @@ namespace MelbeBex.Common.External.VehicleSelection
             systemTable = "Xxxxxx_186" + appendix;       // System (ex: "Fuel system")
             gearboxTable = "Xxxxxxx_186" + appendix;     // Gearbox
             equipmentTable = "Xxxxxxxx_186" + appendix;  // Equipment
-
-            if (!outpath.EndsWith(".sdf")) outpath += ".sdf";
 
             if (File.Exists(outpath))
                 File.Delete(outpath);
@@ -173,6 +173,9 @@ namespace MelbeBex.Common.External.VehicleSelection
 
         public void CreateCarsTables(string outpath, string version)
         {
+            if (!outpath.EndsWith(".sdf")) 
+                outpath += ".sdf";
+
             this.pathToFile = outpath;
             this.version = version;
 
@@ -185,9 +188,6 @@ namespace MelbeBex.Common.External.VehicleSelection
             this.systemTable = "Xxxxxx_Cars";       // System (ex: "Fuel system")
             this.gearboxTable = "Xxxxxxx_Cars";     // Gearbox
             this.equipmentTable = "Xxxxxxxx_Cars";  // Equipment
-
-            if (!outpath.EndsWith(".sdf")) 
-                outpath += ".sdf";
 
             if (!File.Exists(outpath))
                 CreateDatabase();
@@ -202,6 +202,9 @@ namespace MelbeBex.Common.External.VehicleSelection
 
         public void CreateTrucksTables(string outpath, string version, string extraAppendix)
         {
+            if (!outpath.EndsWith(".sdf"))
+                outpath += ".sdf";
+
             this.pathToFile = outpath;
             this.version = version;
 
@@ -215,9 +218,6 @@ namespace MelbeBex.Common.External.VehicleSelection
             gearboxTable = "Xxxxxxx_Trucks" + extraAppendix;     // Gearbox
             equipmentTable = "Xxxxxxxx_Trucks" + extraAppendix;  // Equipment
 
-            if (!outpath.EndsWith(".sdf"))
-                outpath += ".sdf";
-
             if (File.Exists(outpath))
                 File.Delete(outpath);
 
@@ -227,6 +227,8 @@ namespace MelbeBex.Common.External.VehicleSelection
 
         public void CreatePocketPCTables(string outpath, string password)
         {
+            if (!outpath.EndsWith(".sdf")) outpath += ".sdf";
+
             this.pathToFile = outpath;
 
             this.isPPC = true;
@@ -243,8 +245,6 @@ namespace MelbeBex.Common.External.VehicleSelection
             systemTable = "Xxxxxx";       // System (ex: "Fuel system")
             gearboxTable = "Xxxxxxx";     // Gearbox
             equipmentTable = "Xxxxxxxx";  // Equipment
-
-            if (!outpath.EndsWith(".sdf")) outpath += ".sdf";
 
             if (File.Exists(outpath))
                 File.Delete(outpath);
@@ -442,6 +442,9 @@ namespace MelbeBex.Common.External.VehicleSelection
 
 		public void OpenConnectionToDB()
         {
+            if ((accessMode || isPPC) && conn != null)
+                conn.Dispose();
+
             if (accessMode)
                 conn = new OleDbConnection(accessConnectionString);
 

@@ -413,7 +413,7 @@ namespace MelbeBex.Common.External.VehicleSelection
 			}
 			try
 			{
-				if (xConnection != null && xConnection.State == System.Data.ConnectionState.Open)
+				if (xConnection != null)
 				{
 					xConnection.Close();
 					xConnection.Dispose();
